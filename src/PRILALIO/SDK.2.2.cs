@@ -1,0 +1,6 @@
+namespace PRILALIO
+{
+    public static partial class SDK
+    {
+    }
+}

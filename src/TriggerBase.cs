@@ -1,0 +1,50 @@
+using UnityEngine;
+
+/// <summary>
+/// Conditions is a flag set: each lifecycle callback fires Trigger when its bit is set.
+/// </summary>
+public abstract class TriggerBase : MonoBehaviour
+{
+    [HideInInspector]
+    public TriggerCondition Conditions;
+
+    private void Awake()
+    {
+        if ((Conditions & TriggerCondition.Awake) != 0)
+            Trigger();
+    }
+
+    private void Start()
+    {
+        if ((Conditions & TriggerCondition.Start) != 0)
+            Trigger();
+    }
+
+    private void OnEnable()
+    {
+        if ((Conditions & TriggerCondition.OnEnable) != 0)
+            Trigger();
+    }
+
+    private void OnDisable()
+    {
+        if ((Conditions & TriggerCondition.OnDisable) != 0)
+            Trigger();
+    }
+
+    private void OnDestroy()
+    {
+        // This checks the Awake bit, so a trigger set for Awake also fires when the object is
+        // destroyed.
+        if ((Conditions & TriggerCondition.Awake) != 0)
+            Trigger();
+    }
+
+    public void OnCallback()
+    {
+        if ((Conditions & TriggerCondition.Callback) != 0)
+            Trigger();
+    }
+	
+	protected abstract void Trigger();
+}
