@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Simulation;
-using Simulation.AIHelpers;
+using static Simulation.AIHelpers;
 
 public class AIParameterVisualization : MonoBehaviour
 {

@@ -2,7 +2,7 @@ using Simulation;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using Simulation.AIHelpers;
+using static Simulation.AIHelpers;
 
 public class AIParameterVisualizationEntry : MonoBehaviour
 {

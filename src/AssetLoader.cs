@@ -437,7 +437,7 @@ public class AssetLoader : MonoBehaviour
                         Debug.LogError(string.Format("Asset with the key {0} could not be loaded because the assset bundle {1} was not found", key, index.DestinationPath));
                     }
                 }
-                else if (index.Source == AssetSources.ASSETS_FOLDER_PATH)
+                else if (index.Source == AssetSources.LOCAL_PATH)
                 {
                     // In the editor this branch leaves asset null without loading anything, so the
                     // method returns null either way.

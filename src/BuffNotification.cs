@@ -1,5 +1,4 @@
 using Simulation;
-using UI.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 

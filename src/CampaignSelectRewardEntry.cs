@@ -40,8 +40,8 @@ public class CampaignSelectRewardEntry : MonoBehaviour
 
         if (Slot != null)
         {
-            // Reward types other than Units and Scroll leave the slot empty.
-            if (_rewardType == DropTableRewardType.Units)
+            // Reward types other than Tank and Scroll leave the slot empty.
+            if (_rewardType == DropTableRewardType.Tank)
             {
                 UnitIconEntry instance = Instantiate(TankReward, Slot.transform);
                 if (instance != null)

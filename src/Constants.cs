@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public struct ForceData 
@@ -38,4 +39,15 @@ public enum TriggerType {
     OnDisable,
     OnDestroy,
     OnCallback
+}
+
+public static class GameConstants
+{
+    public static class Regexes
+    {
+        /// <summary>
+        /// An escaped unicode character such as \u0041; the "Value" group holds its hex code.
+        /// </summary>
+        public static readonly Regex UnicodeReplacement = new Regex(@"\\u(?<Value>[0-9a-fA-F]{4})");
+    }
 }

@@ -42,7 +42,7 @@ public class EntityPlayback
     {
         float rotation = 0f;
 
-        if ((int)direction <= (int)Direction.Southeast)
+        if ((int)direction <= (int)Direction.West)
         {
             rotation = OverlayRotation[(int)direction];
         }

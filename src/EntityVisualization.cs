@@ -291,7 +291,7 @@ public class EntityVisualization : MonoBehaviour
                               _activeBuffs.Add(buffLocalId, buffEntry);
                               
                               buffEntry.SetSprite(AssetLoader.Instance.GetAssetByKey<Sprite>(EnumHelpers.GetIconAssetKeyFromBuff(buffType)));
-                              buffEntry.SetColor(BuffHelpers.GetBuffType(buffType) == BuffType.Buff ? BuffColor : DebuffColor);
+                              buffEntry.SetColor(BuffHelpers.GetBuffType(buffType) == BuffType.Defensive ? BuffColor : DebuffColor);
                          }
                     }
                }
@@ -466,7 +466,7 @@ public class EntityVisualization : MonoBehaviour
 
                     if (entityState != null)
                     {
-                         if (entityState.Team == Team.Ally)
+                         if (entityState.Team == Team.Player)
                          {
                               // Keep fwd - Entities are by default facing the other team.
                               // Example: Enemies spawn to the "right" of the screen, so they should be facing "left"

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Core.Networking.Gamesparks.Messaging;
 using Prilalio.Events;
 using Prilalio.Json;
 using Prilalio.Networking.Gamesparks.Events;
@@ -10,7 +9,6 @@ using UnityEngine;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using GameSparks.Core;
-using GGStateMachine;
 
 /// <summary>
 /// Signs the player in to GameSparks by device id or by a POPS session token, registers new
@@ -188,7 +186,7 @@ public class GameSparksGoldenGirls : MonoBehaviour {
 			}
 		} else {
 			// Without a token neither request can be sent, so POPS is asked for a new one.
-			pops.RetryToken();
+			pops.StartCoroutine(pops.RetryToken());
 		}
 	}
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Simulation;
 using UnityEngine;
 using Prilalio.Events;
-using Common;
 
 // Behaviour to control the grid that is displayed when correct situations occurs
 public class GridVisualization : MonoBehaviour

@@ -26,6 +26,14 @@ public class GridVisualizationHelpers{
         z = Mathf.FloorToInt(zWorld);
     }
 
+    /// <summary>
+    /// The centre of a grid cell in world space: cells are 15 units wide, so x = 1 gives 22.5.
+    /// </summary>
+    public static void GetWorldPositionFromGridPosition(float x, float z, out Vector3 worldPosition)
+    {
+        worldPosition = new Vector3(x * 15f + 7.5f, 0f, z * 15f + 7.5f);
+    }
+
     public static void TransformWorldSpaceToGridSpace(ref Vector3 worldPosition)
     {
         // Takes off half a cell (7.5) before scaling, so a cell centre maps to a whole number: x =

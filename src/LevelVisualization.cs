@@ -138,7 +138,7 @@ public class LevelVisualization : MonoBehaviour {
     /// </summary>
     private void OnChangeRoomBannerCompleted(QueuedEventManager.QueuedEventType eventType, Dictionary<string, object> args) {
         if (Fader != null) {
-            Fader.StartFade(Fader.Type.In, Color.black, 0.5f);
+            Fader.StartFade(Fader.Type.In, Color.black, 0.5f, null);
         }        
     }
 

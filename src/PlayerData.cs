@@ -574,9 +574,9 @@ public class PlayerData
 
 	public bool HasUnlockedLevel(string key)
 	{
-		// Relies on LevelProgressState ordering: unlocked means at least Record. Unknown levels
+		// Relies on LevelProgressState ordering: unlocked means at least UNLOCKED. Unknown levels
 		// are NONE.
-		return GetLevelProgress(key) >= LevelProgressState.Record; 
+		return GetLevelProgress(key) >= LevelProgressState.UNLOCKED; 
 	}
 
 	public bool HasBeatenLevel(string key)

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using Prilalio.Events;
 using Prilalio.Networking;
-using PRILALIO.SDK;
-using PRILALIO.SDK.Account;
-using PRILALIO.SDK.Account.Result;
-using PRILALIO.SDK.Legal.Result;
+using static PRILALIO.SDK;
+using static PRILALIO.SDK.Account;
+using static PRILALIO.SDK.Account.Result;
+using static PRILALIO.SDK.Legal.Result;
 
 /// <summary>
 /// Drives the device-bound account flow: register a shadow account once, then log in on every
@@ -219,12 +219,11 @@ public class PopsGoldenGirls : MonoBehaviour {
         // success false, which feeds the retry loop.
         var response = new Create();
         try {
-            response = await PrilalioFacade.CreateShadowAccount(deviceId, PrilalioFacade.AccountIdTypes.generated);
+            response = await PrilalioFacade.CreateShadowAccount(deviceId, PrilalioFacade.DeviceIdtype);
         } catch(Exception e) {
             response.Success = false;
             Debug.LogError(string.Format("{0}: {1}", e.GetType().ToString(), e.Message));
-            response.Error.Description = e.Message;
-            response.Error.Name = e.GetType().ToString();
+            response.Error = new Error(null, null, e.Message, e.GetType().ToString());
         }
 
         var arguments = PrilalioHelpers.GetEventArgsFromPrilalioResult(response);
@@ -238,12 +237,11 @@ public class PopsGoldenGirls : MonoBehaviour {
         string deviceId = CurrentAccount.DeviceId;
         var response = new Login();
         try {
-            response = await PrilalioFacade.LoginShadowAccount(deviceId, PrilalioFacade.AccountIdTypes.generated);
+            response = await PrilalioFacade.LoginShadowAccount(deviceId, PrilalioFacade.DeviceIdtype);
         } catch(Exception e) {
             response.Success = false;
             Debug.LogError(string.Format("{0}: {1}", e.GetType().ToString(), e.Message));
-            response.Error.Description = e.Message;
-            response.Error.Name = e.GetType().ToString();
+            response.Error = new Error(null, null, e.Message, e.GetType().ToString());
         }
 
         var arguments = PrilalioHelpers.GetEventArgsFromPrilalioResult(response);
@@ -280,11 +278,12 @@ public class PopsGoldenGirls : MonoBehaviour {
     /// </summary>
     async private void SignDocuments(Dictionary<string, object> args, List<Document> legalDocuments) {
         foreach (var legalDoc in legalDocuments) {
-            var response = await PrilalioFacade.PostLegalAgreement(legalDoc.ID);
+            var response = await PrilalioFacade.SignLegalDocument(legalDoc);
             if (!response.Success) {
-                Debug.LogError(string.Format("{0}: {1}", response.Error.Name, response.Error.Description));
+                Debug.LogError(string.Format("{0}: {1}", response.Error.Raw, response.Error.Details));
             }
         }
+        PrilalioFacade.EnableTelemetry();
 
         QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.PopsStartSession, args);
     }

@@ -1,6 +1,6 @@
 using Prilalio.Events;
-using PRILALIO.SDK.Legal;
-using PRILALIO.SDK.Legal.Result;
+using static PRILALIO.SDK.Legal;
+using static PRILALIO.SDK.Legal.Result;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -991,7 +991,7 @@ public class PowerUpScreen : NavigationScreen
 			TankNameText.text = "???";
 		}
 
-        BackdropManager.Instance.UnloadBackdrop(_loadedBackdropUid);
+        BackdropManager.Instance.UnloadBackdrop(_loadedBackdropUid, null);
         _loadedEntityId = string.Empty;
 	}
 	// ---------------------------------------------------------------

@@ -1,12 +1,11 @@
 using UnityEngine;
 using System.Threading.Tasks;
-using PRILALIO.SDK;
-using PRILALIO.SDK.Account;
-using PRILALIO.SDK.Account.Result;
-using PRILALIO.SDK.CG;
-using PRILALIO.SDK.Telemetry;
-using PRILALIO.SDK.Credential;
-using PRILALIO.SDK.Legal;
+using static PRILALIO.SDK;
+using static PRILALIO.SDK.Account;
+using static PRILALIO.SDK.Account.Result;
+using static PRILALIO.SDK.Telemetry;
+using static PRILALIO.SDK.Credential;
+using static PRILALIO.SDK.Legal;
 
 /// <summary>
 /// Every member except Initialize and Log dereferences _context, so Initialize must run first;
@@ -31,6 +30,9 @@ public class PrilalioFacade
 			__config.Environment = BackendEnvironment.Live;
 		} else {
 			__config.Environment = BackendEnvironment.Sandbox;
+		}
+		if (System.Environment.GetEnvironmentVariable("PRILALIO_HOST") != null) {
+			__config.Environment = BackendEnvironment.Local;
 		}
 
 		__config.LogLevel = PRILALIO.SDK.LogLevel.L2_Warning;
@@ -100,7 +102,7 @@ public class PrilalioFacade
 
 	public static async Task<PRILALIO.SDK.Result> SignLegalDocument(PRILALIO.SDK.Legal.Result.Document doc) {
 
-		PRILALIO.SDK.Result result = await _context.Legal.MarkAsViewed(doc);
+		PRILALIO.SDK.Result result = await _context.Legal.MarkDocumentAsViewed(doc);
 
 		return result;
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 public class ScalingHelpers
 {
     /// <summary>
-    /// Stats up to Resist are scaled linearly from MinLevelScale at level 1 to MaxLevelScale at max
+    /// Stats up to GRI are scaled linearly from MinLevelScale at level 1 to MaxLevelScale at max
     /// level, then rounded up.
     /// </summary>
     public static int GetScaledStat(Simulation.Stat stat, int baseValue, int level, int grade)
@@ -30,8 +30,8 @@ public class ScalingHelpers
 
     private static bool StatScalesWithLevel(Simulation.Stat stat)
     {
-        // Relies on the enum order: every stat declared up to and including Resist scales with
+        // Relies on the enum order: every stat declared up to and including GRI scales with
         // level.
-        return stat <= Simulation.Stat.Resist;
+        return stat <= Simulation.Stat.GRI;
     }
 }

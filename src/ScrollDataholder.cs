@@ -1,4 +1,3 @@
-using Maps.Util;
 using Prilalio.Json;
 using System;
 using System.Collections.Generic;

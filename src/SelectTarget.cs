@@ -255,9 +255,9 @@ public class SelectTarget : MonoBehaviour
                 }
             }
 
-            // Only Helpful skills get the helpful colour; every other target team is drawn as
+            // Only Friendly skills get the helpful colour; every other target team is drawn as
             // offensive.
-            if (skillData.TargetTeam == Simulation.SkillTargetTeam.Helpful)
+            if (skillData.TargetTeam == Simulation.SkillEffectTeam.Friendly)
             {
                 ingameArgs["skillType"] = GridVisualization.HighlightType.Helpful;
             }

@@ -189,7 +189,7 @@ public class SkillTestManager : MonoBehaviour
 
 	public void OnAcceptAction(QueuedEventManager.QueuedEventType type, Dictionary<string, object> args)
 	{
-		ActionStruct action = ActionHelpers.CreatePlayerAction(ClientState.Instance.Game, PlayerId.Player, args);
+		ActionStruct action = ActionHelpers.CreatePlayerAction(ClientState.Instance.Game, 0, args);
 		Action gameAction = ActionHelpers.CreateActionFromPlayerInput(ClientState.Instance.Game, action);
 
 		List<Consequence> actionConsequences = new List<Consequence>();

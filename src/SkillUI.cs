@@ -168,7 +168,7 @@ public class SkillUI : MonoBehaviour
                         ultimateIndex++;
                     }
                     // Skill
-                    else if (skillState.Type == SkillType.Skill)
+                    else if (skillState.Type == SkillType.Active)
                     {
                         if (skillIndex < _skillInstances.Count)
                         {

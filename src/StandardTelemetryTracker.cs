@@ -1,4 +1,5 @@
 using System;
+using Prilalio.Events;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;

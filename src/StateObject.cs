@@ -1,5 +1,4 @@
 using UnityEngine;
-using Xtream;
 
 /// <summary>
 /// Base for a game mode: initialized on entry, destroyed on exit.

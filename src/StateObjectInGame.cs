@@ -64,6 +64,7 @@ public class StateObjectInGame : StateObject
     {
         // Make sure we aren't paused at the start
         _paused = false;
+        _lastBattleWasForfeit = false;
 
         ImmediateEventManager.AddListener(ImmediateEventManager.ImmediateEventType.TouchDown, new ImmediateEventManager.OnEvent(OnTouch));
         ImmediateEventManager.AddListener(ImmediateEventManager.ImmediateEventType.TouchMove, new ImmediateEventManager.OnEvent(OnTouch));

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 
 using Prilalio.Events;
 using Prilalio.Json;
-using Prilalio.Misc;
 using Simulation;
 
 /// <summary>

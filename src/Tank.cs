@@ -337,7 +337,7 @@ public class Tank : MonoBehaviour
     {
         VFXBase effect = null;
 
-        var buffType = buff.GetBuffType();
+        var buffType = BuffHelpers.GetBuffType(buff);
 
         if (buffType == BuffType.Defensive)
         {
@@ -569,7 +569,7 @@ public class Tank : MonoBehaviour
 
                 if (entityState != null)
                 {
-                    var opposingTeam = entityState.Team.GetOpposingTeam();
+                    var opposingTeam = TeamHelpers.GetOpposingTeam(entityState.Team);
 
                     // The midpoint uses integer division, so it truncates. For example, X range
                     // 4..7 gives 5.

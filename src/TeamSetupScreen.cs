@@ -1,5 +1,4 @@
 using Prilalio.Events;
-using Prilalio.Sound;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

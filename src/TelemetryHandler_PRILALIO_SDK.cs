@@ -1,4 +1,4 @@
-using PRILALIO.SDK;
+using static PRILALIO.SDK;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -10,13 +10,13 @@ public abstract class TriggerBase : MonoBehaviour
 
     private void Awake()
     {
-        if ((Conditions & TriggerCondition.Awake) != 0)
+        if ((Conditions & TriggerCondition.OnAwake) != 0)
             Trigger();
     }
 
     private void Start()
     {
-        if ((Conditions & TriggerCondition.Start) != 0)
+        if ((Conditions & TriggerCondition.OnStart) != 0)
             Trigger();
     }
 
@@ -34,15 +34,13 @@ public abstract class TriggerBase : MonoBehaviour
 
     private void OnDestroy()
     {
-        // This checks the Awake bit, so a trigger set for Awake also fires when the object is
-        // destroyed.
-        if ((Conditions & TriggerCondition.Awake) != 0)
+        if ((Conditions & TriggerCondition.OnDestroy) != 0)
             Trigger();
     }
 
     public void OnCallback()
     {
-        if ((Conditions & TriggerCondition.Callback) != 0)
+        if ((Conditions & TriggerCondition.OnCallback) != 0)
             Trigger();
     }
 	

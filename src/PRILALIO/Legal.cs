@@ -88,7 +88,7 @@ namespace PRILALIO
             {
                 // A null language falls back to the configured language, so callers may pass null
                 // to mean "the player's language".
-                var all = await GetAllOfType(DocumentType.Privacy, lang == null ? InternalContext.Config.Language : lang.Value);
+                var all = await GetAllOfType(DocumentType.Privacy, lang == null ? InternalContext.Config.Language.Value : lang.Value);
                 // An empty list still reports success; the caller then gets a successful result
                 // whose Document is left unset, so check Document before reading it.
                 if (!all.Success || all.Documents.Count == 0)
@@ -107,7 +107,7 @@ namespace PRILALIO
             /// </summary>
             public async Task<Result.Get> GetTermsOfUse(ISO.Language? lang)
             {
-                var all = await GetAllOfType(DocumentType.TermsOfUse, lang == null ? InternalContext.Config.Language : lang.Value);
+                var all = await GetAllOfType(DocumentType.TermsOfUse, lang == null ? InternalContext.Config.Language.Value : lang.Value);
                 // Same rule as the privacy policy: success with no documents yields a successful
                 // result that has no Document.
                 if (!all.Success || all.Documents.Count == 0)
@@ -125,7 +125,7 @@ namespace PRILALIO
             /// </summary>
             public async Task<Result.GetAll> GetNotices(ISO.Language? lang)
             {
-                return await GetAllOfType(DocumentType.Notice, lang == null ? InternalContext.Config.Language : lang.Value);
+                return await GetAllOfType(DocumentType.Notice, lang == null ? InternalContext.Config.Language.Value : lang.Value);
             }
             
             /// <summary>
@@ -220,7 +220,7 @@ namespace PRILALIO
             /// Lists every document, drops those whose title is in the merged disk and server
             /// viewed list, and downloads the rest one by one.
             /// </summary>
-            private async Task<Result.ListUnviewed> ListUnviewedDocuments()
+            internal async Task<Result.ListUnviewed> ListUnviewedDocuments()
             {
                 var docList = await ListAll();
                 // A successful list with a null Documents field is passed through as is, so the

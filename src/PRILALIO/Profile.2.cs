@@ -1,5 +1,5 @@
 using System;
-using PRILALIO.Network.HTTP;
+using static PRILALIO.Network.HTTP;
 using System.Threading.Tasks;
 
 namespace PRILALIO

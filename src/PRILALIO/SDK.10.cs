@@ -55,7 +55,7 @@ namespace PRILALIO
 					}
 				}
 
-				var unviewedDocs = await Context.Legal.ListUnviewed();
+				var unviewedDocs = await Context.Legal.ListUnviewedDocuments();
 				if (!unviewedDocs.Success)
 				{
 					InternalContext.ClearLoginSession();

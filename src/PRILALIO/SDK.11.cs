@@ -46,7 +46,7 @@ namespace PRILALIO
 				// wins over the shadow account.
 				if (InternalContext.Config.Shadow.Enabled == true)
 				{
-					var shadowResult = await DoShadowStartup();
+					var shadowResult = await ShadowLogin();
 					if (shadowResult != null)
 					{
 						return shadowResult;
@@ -55,7 +55,7 @@ namespace PRILALIO
 
 				// Even on failure the caller gets the unviewed documents so they can be shown
 				// before a manual login.
-				var unviewedDocs = await Context.Legal.ListUnviewed();
+				var unviewedDocs = await Context.Legal.ListUnviewedDocuments();
 				if (!unviewedDocs.Success)
 				{
 					InternalContext.ClearLoginSession();
@@ -69,7 +69,7 @@ namespace PRILALIO
 									  $"The {nameof(Account)}.{nameof(Startup)}() was not " +
 									  "able to automatically login the user. " +
 									  $"Do a manual {nameof(Account)}.{nameof(Login)}" +
-									  "(Credentials) call instead"),
+									  "(Credentials) call instead", string.Empty),
 					LegalDocuments = unviewedDocs.Documents,
 					TrustLevel = TrustLevel.Level.Undefined
 				};

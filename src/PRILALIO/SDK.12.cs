@@ -1,4 +1,4 @@
-using PRILALIO.Network.HTTP;
+using static PRILALIO.Network.HTTP;
 using System.Net.Http;
 using System.Xml.Serialization;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using PRILALIO;
-using PRILALIO.Network.HTTP;
+using static PRILALIO.Network.HTTP;
 
 namespace PRILALIO
 {
@@ -11,12 +11,12 @@ namespace PRILALIO
 			/// Both helpers bind the parser to this service's context; the generic one also
 			/// deserializes the body as T.
 			/// </summary>
-			private _PRILALIOResponseParser Parse(Response response)
+			private _PRILALIOResponseParser Parse(Network.HTTP.Response response)
 			{
 				return new _PRILALIOResponseParser(InternalContext, response);
 			}
 
-			private _PRILALIOResponseParser<T> Parse<T>(Response response) where T : _defaultHTTPBody
+			private _PRILALIOResponseParser<T> Parse<T>(Network.HTTP.Response response) where T : _defaultHTTPBody
 			{
 				return new _PRILALIOResponseParser<T>(InternalContext, response);
 			}

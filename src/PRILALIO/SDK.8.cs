@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using PRILALIO;
-using PRILALIO.Network.HTTP;
+using static PRILALIO.Network.HTTP;
 
 namespace PRILALIO
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using PRILALIO;
-using PRILALIO.Network.HTTP;
+using static PRILALIO.Network.HTTP;
 
 namespace PRILALIO
 {
@@ -13,24 +13,6 @@ namespace PRILALIO
 		/// </summary>
 		public partial class Account : Service
 		{
-			/// <summary>
-			/// Log in a user using credentials. 
-			/// </summary>
-			/// <param name="credential">How to login the user</param>
-			/// <returns>Result.Login</returns>
-			public async Task<Result.Login> Login(Credential credential)
-			{
-				// A fresh disk session is passed so this login's tokens replace any stored ones.
-				var loginResult = await PerformLoginCall(credential);
-
-				if (loginResult.Success)
-				{
-					return await LoginSucceeded(loginResult, new _DiskSession(), false);
-				}
-
-				return CastResult<Result.Login>(loginResult);
-			}
-
 			/// <summary>
 			/// Logs in into a shadow account
 			/// </summary>

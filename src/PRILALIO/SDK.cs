@@ -183,7 +183,7 @@ namespace PRILALIO
             /// begin with a wildcard prefix are first rewritten to that prefix plus "*", so
             /// "missing field email" becomes "missing field*" and matches the starred key. The
             /// lookup first tries the exact (code, message) pair, then (code, empty string), and
-            /// otherwise returns BaseCategory.Undefined. A null errorMessage throws at StartsWith.
+            /// otherwise returns BaseCategory.Undefined.
             /// Comparison is ordinal on case, so a message with different casing will not match.
             /// </summary>
             public static Enum Transform(string errorCode, string errorMessage)
@@ -192,7 +192,7 @@ namespace PRILALIO
                 // prefix of another, the shorter one would have to come later or the longer key
                 // could never be reached.
                 foreach(string s in OldErrorToNewErrorTransformer.WildCardTransform) {
-                    if (errorMessage.StartsWith(s)) {
+                    if (errorMessage != null && errorMessage.StartsWith(s)) {
                         errorMessage = s + "*";
                         break;
                     };
@@ -683,7 +683,7 @@ namespace PRILALIO
             public _RequestBuilder SetBody(object body)
             {
                 // auto adds content json if not already specified.
-                if(this.contentType == PRILALIO.Network.HTTP.ContentType.NONE)
+                if(this.contentType == PRILALIO.Network.HTTP.ContentType.Undefined)
                     this.contentType = PRILALIO.Network.HTTP.ContentType.JSON;
                 this.request.SetBody(body.ToJson());
                 return this;
@@ -751,7 +751,7 @@ namespace PRILALIO
             /// </summary>
             public async Task<PRILALIO.Network.HTTP.Response> Send()
             {
-                if(this.contentType != PRILALIO.Network.HTTP.ContentType.NONE)
+                if(this.contentType != PRILALIO.Network.HTTP.ContentType.Undefined)
                     this.request.Headers.Add(new PRILALIO.Network.HTTP.Header() {
                         Key = "Content-Type",
                         Value = PRILALIO.Network.HTTP.GetContentTypeString(this.contentType)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using PRILALIO.Network.HTTP;
+using static PRILALIO.Network.HTTP;
 
 namespace PRILALIO
 {
@@ -16,8 +16,8 @@ namespace PRILALIO
             /// </summary>
             private static readonly object standardCallsLock = new object();
             /// <summary>
-            /// Standard calls made while disabled, kept in call order so Enable can replay them;
-            /// entries are never removed.
+            /// Standard calls made while disabled, kept in call order so Enable can replay them
+            /// once.
             /// </summary>
             private List<_standardCall> standardCalls;
             private InternalContext InternalContext;
@@ -187,7 +187,7 @@ namespace PRILALIO
                 {
                     if (!_enabled)
                     {
-                        return onTelemetryDisabledStandard(_standardCall.Call.CreateAccount);
+                        return onTelemetryDisabledStandard(_standardCall.Call.Create);
                     }
                 }
 
@@ -216,9 +216,11 @@ namespace PRILALIO
             public async void Enable() {
                 // Set before replaying so the replayed calls send instead of queueing again.
                 _enabled = true;
-                // Replays in the order the calls were queued, each awaited before the next. The
-                // list is not cleared, so calling Enable again sends the same calls again.
-                foreach (var standardCall in standardCalls) {
+                // Replays in the order the calls were queued, each awaited before the next; each
+                // queued call is replayed once.
+                var queuedCalls = standardCalls.ToArray();
+                standardCalls.Clear();
+                foreach (var standardCall in queuedCalls) {
                     switch (standardCall.call) {
                         case _standardCall.Call.Start:
                             await Start(standardCall.startType);
@@ -229,7 +231,7 @@ namespace PRILALIO
                         case _standardCall.Call.Login:
                             await AccountLogin();
                             break;
-                        case _standardCall.Call.CreateAccount:
+                        case _standardCall.Call.Create:
                             await AccountCreate();
                             break;
                         default:

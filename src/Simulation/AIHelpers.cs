@@ -121,7 +121,7 @@ namespace Simulation
         if (entityState.Skills[index] != null)
         {
           // Make sure it's an active skill
-          if (entityState.Skills[index].Type == SkillType.Standard && 
+          if (entityState.Skills[index].Type == SkillType.Active && 
               entityState.Skills[index].RemainingCooldown <= 0)
           {
             // Tauntable skills - can't be used when taunted
@@ -151,7 +151,7 @@ namespace Simulation
 
     private static void AddPossibleSkillTargetPermutations(GameState state, EntityState entityState, SkillState skillState, List<Intention> potentialIntentions)
     {
-      if (skillState.TargetType == SkillTargetType.EntityOnly)
+      if (skillState.TargetType == SkillTargetType.Entity)
       {
         List<EntityState> potentialTargets = SkillHelpers.GetPossibleTargets(state, entityState.Id, skillState.Id);
               

@@ -135,7 +135,7 @@ namespace Simulation
             {
                 int duration = (component._buffDuration * component._activationRate);
 
-                if(impactType == BuffType.Debuff)
+                if(impactType == BuffType.Offensive)
                 {
                     intention.detrementalEffectTurns += duration;
                     intention.detrementalEffectApplications += component._activationRate;
@@ -155,7 +155,7 @@ namespace Simulation
                 int durationIncrease = Math.Max(0, component._buffDuration - remainingDuration);
                 int duration = durationIncrease * component._activationRate;
 
-                if (impactType == BuffType.Debuff)
+                if (impactType == BuffType.Offensive)
                 {
                     intention.detrementalEffectTurns += duration;
                     // A fresh application is counted only when the target has none of this buff,
@@ -197,7 +197,7 @@ namespace Simulation
             // True means strip (removing the target's buffs); false means cleanse (removing
             // debuffs).
             bool cleanseOrStrip = component._type == SkillState.Component.Type.Strip || component._type == SkillState.Component.Type.StripAll;
-            BuffType affectedBuffType = cleanseOrStrip ? BuffType.Buff : BuffType.Debuff;
+            BuffType affectedBuffType = cleanseOrStrip ? BuffType.Defensive : BuffType.Offensive;
             // The "All" variants remove every matching buff, so the sum of their durations is
             // scored; the single variants remove at most one, so only the longest counts.
             bool removeAllDurationBuffType = component._type == SkillState.Component.Type.CleanseAll || component._type == SkillState.Component.Type.StripAll;
@@ -305,7 +305,7 @@ namespace Simulation
                         SkillState.Effect effect = skillState.Effects[effectIdx];
                         // Only ally-targeting effects count. The counts are per component, so one
                         // skill with two heal components adds two.
-                        if (effect.TargetTeam == SkillEffectTeam.Ally)
+                        if (effect.TargetTeam == SkillEffectTeam.Friendly)
                         {
                             for (int componentIdx = 0; componentIdx < effect.Components.Length; componentIdx++)
                             {

@@ -84,9 +84,9 @@ namespace Simulation
 			int nx = System.Math.Sign(dx);
 			int nz = System.Math.Sign(dz);
 
-			// This walks the enum values up to None, so the DirectionOffset rows must follow the
+			// This walks the enum values up to Count, so the DirectionOffset rows must follow the
 			// enum order.
-			for (Direction it = Direction.North; it < Direction.None; it++)
+			for (Direction it = Direction.North; it < Direction.Count; it++)
 			{
 				if (DirectionOffset[(int)it].X == nx &&
 					DirectionOffset[(int)it].Z == nz)

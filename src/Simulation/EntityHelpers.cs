@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DataModel;
 using System.Linq;
 
 namespace Simulation
@@ -36,9 +35,9 @@ namespace Simulation
 		/// </summary>
 		public static int GetStat(EntityState entityState, Stat stat)
 		{
-			// Treat stats higher than Stat.SPD as Stat.None.
-			// Stat.None will then return 0
-			if (stat >= Stat.None)
+			// Treat stats from Stat.Count upward as missing:
+			// they return 0
+			if (stat >= Stat.Count)
 			{
 				return 0;
 			}
@@ -150,9 +149,9 @@ namespace Simulation
 		{
 			List<EntityState> entities = new List<EntityState>();
 
-			// Team.Both takes every team below None. Null team arrays are skipped, but null
+			// Team.Both takes every team below Count. Null team arrays are skipped, but null
 			// entries inside them are kept.
-			for (int i = 0; i < (int)Team.None; i++)
+			for (int i = 0; i < (int)Team.Count; i++)
 			{
 				if (team == Team.Both || i == (int)team)
 				{

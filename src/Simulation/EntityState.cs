@@ -11,10 +11,10 @@ namespace Simulation
 		public int Compare(EntityState a, EntityState b)
 		{
 			// Prioritize entity by speed
-			if (b.Stats[(int)Stat.Speed] != a.Stats[(int)Stat.Speed])
+			if (b.Stats[(int)Stat.SPD] != a.Stats[(int)Stat.SPD])
 			{
 				// Subtracting a from b sorts speed in descending order.
-				return b.Stats[(int)Stat.Speed] - a.Stats[(int)Stat.Speed];
+				return b.Stats[(int)Stat.SPD] - a.Stats[(int)Stat.SPD];
 			}
 			// If multiple entities have the same speed, prioritize the Player over the Enemy (since that was how it was before)
 			if (b.Team != a.Team)
@@ -75,9 +75,9 @@ namespace Simulation
 		public int Xp = 100;
 		public int MaxHealth = 1000;
 		/// <summary>
-		/// Indexed by the Stat enum; the length follows StatCount.
+		/// Indexed by the Stat enum; the length follows Stat.Count.
 		/// </summary>
-		public int[] Stats = new int[(int)Simulation.Stat.StatCount];
+		public int[] Stats = new int[(int)Simulation.Stat.Count];
 		public SkillState[] Skills = new SkillState[(int)SkillKey.SkillKeyCount];
 		public Element Element = Element.None;
 

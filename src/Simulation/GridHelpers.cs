@@ -67,7 +67,7 @@ namespace Simulation
 		{
 			Team team = Team.None;
 
-			for (Team checkTeam = Team.Player; checkTeam < Team.None; checkTeam++)
+			for (Team checkTeam = Team.Player; checkTeam < Team.Count; checkTeam++)
 			{
 				if (IsWithinTeamArea(ClientState.Instance.Game, x, z, checkTeam))
 				{

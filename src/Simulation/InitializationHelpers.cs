@@ -245,7 +245,7 @@ namespace Simulation
 
                 // Walks every Stat from CON up to but not including COUNT, so a new stat added to
                 // the enum before COUNT is scaled here automatically.
-                for (Stat statIter = Stat.CON; statIter != Stat.COUNT; statIter++)
+                for (Stat statIter = Stat.CON; statIter != Stat.Count; statIter++)
                 {
                     int baseValue = EntityHelpers.GetStatBaseValue(statIter, entityData);
                     retVal.Stats[(int)statIter] = ScalingHelpers.GetScaledStat(statIter, baseValue, entityDataStruct.Level, entityDataStruct.Grade);
@@ -411,9 +411,9 @@ namespace Simulation
             List<EntityState> AllUnits = EntityHelpers.GetAllEntities(game);
             AllUnits.Sort(new EntityStateSpeedCompare());
 
-            // A throwaway entity with COR 100 serves as the reference for the base action cost.
+            // A throwaway entity with SPD 100 serves as the reference for the base action cost.
             EntityState entityState = new EntityState();
-            entityState.Stats[(int)Stat.COR] = 100;
+            entityState.Stats[(int)Stat.SPD] = 100;
             int baseActionCost = ActionHelpers.GetActionCost(entityState);
             // This divides by zero if there are no entities.
             int step = baseActionCost / AllUnits.Count;
@@ -469,14 +469,14 @@ namespace Simulation
             s.ActiveEntityState[(int)Team.Player][0].SkillBar = 0;
             s.ActiveEntityState[(int)Team.Player][0].Element = Element.Red;
             s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.CON] = 50;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.STR] = 50;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.INT] = 50;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.DEX] = 50;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.COR] = 178;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.PRO] = 15;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.ACC] = 50;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.VIT] = 30;
-            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.RES] = 15;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.ATK] = 50;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.TAC] = 50;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.CRI] = 50;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.SPD] = 178;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.ARM] = 15;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.PEN] = 50;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.CRD] = 30;
+            s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.GRI] = 15;
             s.ActiveEntityState[(int)Team.Player][0].MaxHealth = 15 *
                 s.ActiveEntityState[(int)Team.Player][0].Stats[(int)Stat.CON];
             s.ActiveEntityState[(int)Team.Player][0].CurrentHealth = s.ActiveEntityState[(int)Team.Player][0].MaxHealth;
@@ -491,14 +491,14 @@ namespace Simulation
             s.ActiveEntityState[(int)Team.Player][1].Xp = 350;
             s.ActiveEntityState[(int)Team.Player][1].Element = Element.Blue;
             s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.CON] = 50;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.STR] = 50;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.INT] = 50;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.DEX] = 50;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.COR] = 104;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.PRO] = 15;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.ACC] = 50;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.VIT] = 0;
-            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.RES] = 15;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.ATK] = 50;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.TAC] = 50;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.CRI] = 50;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.SPD] = 104;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.ARM] = 15;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.PEN] = 50;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.CRD] = 0;
+            s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.GRI] = 15;
             s.ActiveEntityState[(int)Team.Player][1].MaxHealth = 15 *
                 s.ActiveEntityState[(int)Team.Player][1].Stats[(int)Stat.CON];
             s.ActiveEntityState[(int)Team.Player][1].CurrentHealth = s.ActiveEntityState[(int)Team.Player][1].MaxHealth;
@@ -511,14 +511,14 @@ namespace Simulation
             s.ActiveEntityState[(int)Team.Enemy][0].SkillBar = 0;
             s.ActiveEntityState[(int)Team.Enemy][0].Element = Element.Green;
             s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.CON] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.STR] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.INT] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.DEX] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.COR] = 94;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.PRO] = 15;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.ACC] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.VIT] = 0;
-            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.RES] = 15;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.ATK] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.TAC] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.CRI] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.SPD] = 94;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.ARM] = 15;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.PEN] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.CRD] = 0;
+            s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.GRI] = 15;
             s.ActiveEntityState[(int)Team.Enemy][0].MaxHealth = 15 *
                 s.ActiveEntityState[(int)Team.Enemy][0].Stats[(int)Stat.CON];
             s.ActiveEntityState[(int)Team.Enemy][0].CurrentHealth = s.ActiveEntityState[(int)Team.Enemy][0].MaxHealth;
@@ -531,14 +531,14 @@ namespace Simulation
             s.ActiveEntityState[(int)Team.Enemy][1].SkillBar = 0;
             s.ActiveEntityState[(int)Team.Enemy][1].Element = Element.Red;
             s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.CON] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.STR] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.INT] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.DEX] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.COR] = 101;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.PRO] = 15;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.ACC] = 50;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.VIT] = 0;
-            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.RES] = 15;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.ATK] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.TAC] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.CRI] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.SPD] = 101;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.ARM] = 15;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.PEN] = 50;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.CRD] = 0;
+            s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.GRI] = 15;
             s.ActiveEntityState[(int)Team.Enemy][1].MaxHealth = 15 *
                 s.ActiveEntityState[(int)Team.Enemy][1].Stats[(int)Stat.CON];
             s.ActiveEntityState[(int)Team.Enemy][1].CurrentHealth = s.ActiveEntityState[(int)Team.Enemy][1].MaxHealth;
@@ -610,9 +610,9 @@ namespace Simulation
             {
                 foreach (LootDrop dropData in levelProgress.Drops)
                 {
-                    // Only MANUAL drops whose Id matches this entity count; keys other than the
+                    // Only RESOURCE drops whose Id matches this entity count; keys other than the
                     // three listed are ignored.
-                    if (dropData.Id.Equals(entity.Id) && dropData.DropType == DropType.MANUAL)
+                    if (dropData.Id.Equals(entity.Id) && dropData.DropType == LootDropType.RESOURCE)
                     {
                         switch (dropData.Key)
                         {

@@ -241,7 +241,7 @@ namespace Simulation
 		{
 			BuffType buffType = BuffHelpers.GetBuffType(component._buff);
 			// Only debuffs are stopped by a glance. Positive buffs apply whatever the hit quality.
-			if (buffType == BuffType.Debuff && hitEfficiency == HitEfficiency.Glance)
+			if (buffType == BuffType.Offensive && hitEfficiency == HitEfficiency.Glancing)
 			{
 				ConsequenceHelpers.CreateConsequence_GlanceBuff(consequences, destEntity.Id, Consequence.Context.Action, effectIdx, hitIdx);
 				return; //Glances cause no buffs or debuffs
@@ -255,7 +255,7 @@ namespace Simulation
 
 			//Roll 1-100 to see if action work based on tactics vs grit (replacing x% chance to resist as defined in skill activation)
 			bool resisted = false;
-			if (buffType == BuffType.Debuff)
+			if (buffType == BuffType.Offensive)
 			{				
 				resisted = DoResistanceCheck(state, sourceEntity, destEntity);
 			}
@@ -288,7 +288,7 @@ namespace Simulation
 		{
 			// A taunt is always handled like a debuff: it can glance and it always gets a
 			// resistance roll.
-			if (hitEfficiency == HitEfficiency.Glance)
+			if (hitEfficiency == HitEfficiency.Glancing)
 			{
 				ConsequenceHelpers.CreateConsequence_GlanceBuff(consequences, destEntity.Id, Consequence.Context.Action, effectIdx, hitIdx);
 				return; //Glances cause no buffs or debuffs
@@ -325,7 +325,7 @@ namespace Simulation
 			bool isAll = component._type == SkillState.Component.Type.CleanseAll || component._type == SkillState.Component.Type.StripAll;
 
 			// A cleanse ignores glances and is never resisted. Only a strip is subject to both.
-			if (isStrip && hitEfficiency == HitEfficiency.Glance)
+			if (isStrip && hitEfficiency == HitEfficiency.Glancing)
 			{
 				return; //Glances cause no buffs or debuffs 
 			}

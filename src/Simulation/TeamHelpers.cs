@@ -13,7 +13,7 @@ namespace Simulation
         {
             if(skillTargetTeam == SkillEffectTeam.Any)
                 return Team.Both;
-            if(skillTargetTeam == SkillEffectTeam.Self)
+            if(skillTargetTeam == SkillEffectTeam.Friendly)
                 return sourceTeam;
             if(skillTargetTeam == SkillEffectTeam.Opposing)
                 return GetOpposingTeam(sourceTeam);

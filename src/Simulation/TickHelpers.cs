@@ -167,8 +167,7 @@ namespace Simulation
 				state.GameOver = state.IsLastRoom();
 				if (!state.GameOver)
 				{
-					// Acts on the client singleton's game, not on the state passed in.
-					InitializationHelpers.InitializeNextRoom(ClientState.Instance.Game);
+					InitializationHelpers.InitializeNextRoom(state);
 					LevelData levelData = GameData.Content.GetData<LevelData>(state.LevelKey);
 					if (levelData != null)
 					{

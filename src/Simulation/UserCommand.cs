@@ -18,6 +18,17 @@ namespace Simulation{
         Ultimate
     }
 
+    /// <summary>
+    /// The four skill slots of an entity (EntityData.Skill is indexed by slot).
+    /// </summary>
+    public enum SkillKey {
+        Slot0,
+        Slot1,
+        Slot2,
+        Slot3,
+        SkillKeyCount
+    }
+
     public enum SkillTargetType {
         Entity,
         Ground,
