@@ -19,8 +19,8 @@ namespace Simulation
 			// If multiple entities have the same speed, prioritize the Player over the Enemy (since that was how it was before)
 			if (b.Team != a.Team)
 			{
-				// Ties in speed go to the higher Team value first.
-				return (int)b.Team - (int)a.Team;
+				// Ties in speed go to the lower Team value (Player) first.
+				return (int)a.Team - (int)b.Team;
 			}
 			// If the entities are the same speed and on the same team, prioritize by Id to prevent inconsistent ordering
 			return b.Id.CompareTo(a.Id);

@@ -234,7 +234,7 @@ namespace GameSparks.Core
 		// Content: every data type whose version the client lacks or holds at another version.
 		static JObject SyncContent(JObject request)
 		{
-			JToken client = request["clientVersions"]?["data"] ?? new JObject();
+			JToken client = request["clientVersions"]?["data"] as JObject ?? new JObject();
 			JArray changed = new JArray();
 			foreach (JObject entry in Content.Children<JObject>())
 			{

@@ -62,9 +62,11 @@ namespace PrilalioServer
 		private static Dictionary<string, Session> refreshes;
 		private static Dictionary<string, string[]> mergeTasks;
 		private static List<JObject> documents;
+		private static string stateFile;
 
-		// Starts listening on http://127.0.0.1:<port>/ (0 picks a free port) with empty data; returns the base url.
-		public static string Start(int port = 0)
+		// Starts listening on http://127.0.0.1:<port>/ (0 picks a free port); returns the base url. Accounts and
+		// sessions are kept in stateFile when one is given (so a second start finds them), else in memory only.
+		public static string Start(int port = 0, string stateFile = null)
 		{
 			lock (gate)
 			{
@@ -79,6 +81,17 @@ namespace PrilalioServer
 				sessions = new Dictionary<string, Session>();
 				refreshes = new Dictionary<string, Session>();
 				mergeTasks = new Dictionary<string, string[]>();
+				Server.stateFile = stateFile;
+				if (stateFile != null && File.Exists(stateFile))
+				{
+					JArray saved = JArray.Parse(File.ReadAllText(stateFile));
+					accounts = saved[0].ToObject<Dictionary<string, Account>>();
+					shadows = saved[1].ToObject<Dictionary<string, string>>();
+					mergedShadows = saved[2].ToObject<HashSet<string>>();
+					emails = saved[3].ToObject<Dictionary<string, string>>();
+					sessions = saved[4].ToObject<Dictionary<string, Session>>();
+					refreshes = saved[5].ToObject<Dictionary<string, Session>>();
+				}
 				string file = Path.Combine(AppContext.BaseDirectory, "PrilalioServerData", "legal-documents.json");
 				documents = ParseObject(File.ReadAllText(file))["documents"].Children<JObject>().ToList();
 				for (int tries = 1; ; tries++)
@@ -169,6 +182,10 @@ namespace PrilalioServer
 				{
 					reply = Route(request.HttpMethod, path, request.QueryString, request.Headers["Authorization"], body);
 					reply["result"] = "OK";
+					if (stateFile != null)
+					{
+						File.WriteAllText(stateFile, JsonConvert.SerializeObject(new object[] { accounts, shadows, mergedShadows, emails, sessions, refreshes }));
+					}
 				}
 				catch (Failure failure)
 				{
