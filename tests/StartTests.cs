@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game started as a player starts it: the start program boots the first scene and takes commands.
+/// </summary>
+public class StartTests
+{
+	static string NewDataFolder()
+	{
+		return Path.Combine(Path.GetTempPath(), "tank-game-tests", Guid.NewGuid().ToString("N"));
+	}
+
+	static bool Shows(string text, float seconds = 120f)
+	{
+		return EngineHost.RunUntil(() => Launcher.ScreenText().Contains(text), seconds);
+	}
+
+	[Fact]
+	public void FirstStartAcceptsTheLegalDocumentsAndTouchReachesHome()
+	{
+		Launcher.Boot(NewDataFolder(), true);
+		Assert.True(Shows("LegalPopup"));
+		string legal = Launcher.ScreenText();
+		Assert.Contains("Privacy Policy", legal);
+		Assert.Contains("Terms Of Use", legal);
+
+		Launcher.Execute("click AcceptButton");
+		Assert.True(Shows("Touch to start"));
+		Launcher.Execute("touch");
+		Assert.True(Shows("<screen Home>"));
+		string home = Launcher.ScreenText();
+		Assert.Contains("Campaign", home);
+		Assert.Contains("Continue the campaign.", home);
+		Assert.Contains("5000", home);
+	}
+
+	[Fact]
+	public void SecondStartLogsInWithTheStoredAccountAndShowsNoDocuments()
+	{
+		string data = NewDataFolder();
+		Launcher.Boot(data, true);
+		Assert.True(Shows("LegalPopup"));
+		Launcher.Execute("click AcceptButton");
+		Assert.True(Shows("Touch to start"));
+		string user = PlayerPrefs.GetString("POPS_UserId");
+		string player = GameData.Player.GetAccountData().UID;
+
+		Launcher.Boot(data, true);
+		Assert.True(Shows("Touch to start"));
+		Assert.DoesNotContain("LegalPopup", Launcher.ScreenText());
+		Assert.Equal(user, PlayerPrefs.GetString("POPS_UserId"));
+		Assert.Equal(player, GameData.Player.GetAccountData().UID);
+	}
+}
