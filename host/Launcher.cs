@@ -81,6 +81,10 @@ public static class Launcher
 			case "send":
 				output = Find(words, 3, out target) ?? Send(target, words[2], words.Length > 3 ? words[3] : null);
 				break;
+			case "tap":
+			case "drag":
+				Drag(Array.ConvertAll(words.Skip(1).ToArray(), int.Parse));
+				break;
 			case "key":
 				EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
 				break;
@@ -167,6 +171,10 @@ public static class Launcher
 		{
 			parts += string.IsNullOrEmpty(popup.PopupName) ? " <popup>" : " <popup " + popup.PopupName + ">";
 		}
+		if (go.transform.GetComponentInParent<TutorialVisualization>() is TutorialVisualization tutorial && (go == tutorial.OverlayGroup || go.transform.parent == tutorial.WidgetGroup.transform))
+		{
+			parts += go == tutorial.OverlayGroup ? " <tutorial overlay>" : " <tutorial widget>";
+		}
 		if (go.GetComponent<Text>() is Text text && text.enabled && text.text.Length > 0)
 		{
 			parts += " \"" + text.text.Replace("\n", "\\n") + "\"";
@@ -217,6 +225,20 @@ public static class Launcher
 		foreach (TouchPhase phase in new[] { TouchPhase.Began, TouchPhase.Ended })
 		{
 			EngineHost.SetTouches(Enumerable.Range(0, fingers).Select(i => new UnityEngine.Touch { fingerId = i, position = new Vector2(Screen.width / 2, Screen.height / 2), phase = phase }).ToArray());
+			Frame();
+		}
+	}
+
+	// A finger put down on the first grid tile (x z), moved over the next ones and lifted on the last; one tile is a tap.
+	static void Drag(int[] tiles)
+	{
+		int last = tiles.Length / 2 - 1;
+		for (int i = 0; i <= last + 1; i++)
+		{
+			int t = Math.Min(i, last);
+			GridVisualizationHelpers.GetWorldPositionFromGridPosition(tiles[2 * t], tiles[2 * t + 1], out Vector3 world);
+			TouchPhase phase = i == 0 ? TouchPhase.Began : i <= last ? TouchPhase.Moved : TouchPhase.Ended;
+			EngineHost.SetTouches(new UnityEngine.Touch { fingerId = 0, position = Camera.main.WorldToScreenPoint(world), phase = phase });
 			Frame();
 		}
 	}

@@ -1,6 +1,6 @@
-// The start: plays Unity's part for the game. Usage: Host [COMMAND_FILE] [--data DIR] [--fast]
+// The start: plays Unity's part for the game. Usage: Host [COMMAND_FILE] [--data DIR] [--fast] [--intro (new players start with the intro combat tutorial)]
 // Commands (one a line, # comments): touch [FINGERS], click NAME (or its text), send NAME METHOD [ARG], key NAME, wait SECONDS,
-// screen, offline, online, quit.
+// tap X Z (a finger on grid tile X Z), drag X1 Z1 X2 Z2 ..., screen, offline, online, quit.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -18,6 +18,10 @@ public static class Program
 			if (args[i] == "--fast")
 			{
 				fast = true;
+			}
+			else if (args[i] == "--intro")
+			{
+				GameSparks.Core.GameServer.NewPlayersPlayIntro = true;
 			}
 			else if (args[i] == "--data" && i + 1 < args.Length)
 			{

@@ -44,6 +44,8 @@ public static partial class Scenes
 		{
 			{ "Prefabs/TANK_DEFAULT", TankPrefab },
 			{ "Prefabs/VFX_PLACEHOLDER", () => { var v = Make.Prefab<VFXBase>("VFX_PLACEHOLDER"); v.UseTimeout = true; return v.gameObject; } },
+			// The banner's animation ends in its Done event; with the animator inert, its timeout stands in.
+			{ "Prefabs/RoomTransition", () => { var r = Make.Prefab<RoomTransition>("RoomTransition"); r.UseTimeout = true; return Filled(r.gameObject); } },
 			{ "Prefabs/MUZZLEFLASH_NORMAL", () => Make.Prefab("MUZZLEFLASH_NORMAL", typeof(VFXSelfCleanup)) },
 			{ "Prefabs/MUZZLEFLASH_MACHINEGUN", () => Make.Prefab("MUZZLEFLASH_MACHINEGUN", typeof(VFXSelfCleanup)) },
 			{ "Prefabs/NOTI_BUFF", () => Filled(Make.Prefab("NOTI_BUFF", typeof(BuffNotification))) },
@@ -68,6 +70,10 @@ public static partial class Scenes
 	static GameObject TankPrefab()
 	{
 		var tank = Make.Prefab<Tank>("TANK_DEFAULT");
+		// The touch sphere SelectTarget's raycast finds (on the TouchTank layer), as wide as a tile.
+		var touch = tank.gameObject.AddComponent<SphereCollider>();
+		touch.radius = 7.5f;
+		touch.gameObject.layer = LayerMask.NameToLayer(SelectTarget.TouchTankLayer);
 		var chassis = Make.Go<BoxCollider>(Tank.ChassiTag, tank);
 		chassis.tag = Tank.ChassiTag;
 		chassis.size = new Vector3(4, 2, 10);
@@ -189,6 +195,9 @@ public static partial class Scenes
 
 		var reward = Make.Prefab<RewardPopUp>("RewardPopup");
 		reward.TankIconPrefab = UnitIcon();
+		reward.ScrollLootBodyText = Make.Go<LocalizedTextDynamic>("ScrollLootBodyText", reward);
+		reward.ScrollLootBodyText.Arguments = new string[2];
+		reward.ScrollLootBodyText.UniqueId = 1401;
 		Label("Text", Make.Button("OkButton", reward.transform, reward, "OnClickOk").transform, "OK");
 
 		var stats = Make.Prefab<StatsInfoPopup>("StatsInfoPopup");

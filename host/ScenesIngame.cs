@@ -123,14 +123,25 @@ public static partial class Scenes
 		var entry = Make.Prefab<EntityExperienceEntry>("Experience");
 		entry.UnitIconEntryPrefab = UnitIcon().gameObject;
 		victory.ExperienceEntryPrefab = Filled(entry);
-		victory.EntityExperienceListPanel = Array.ConvertAll(Children<Transform>(victory, "ExperienceRow", victory.EntityExperienceListPanel.Length), t => t.gameObject);
-		victory.ReplayButton = Make.Button("ReplayButton", victory.transform, victory, "OnClickReplay").GetComponent<UnityEngine.UI.Button>();
-		victory.NextStageButton = Make.Button("NextStageButton", victory.transform, victory, "OnClickNextStage").GetComponent<UnityEngine.UI.Button>();
+		Label("Text", (victory.VictoryTextGroup = Make.Go("VictoryTextGroup", victory.transform)).transform, "Victory");
+		Label("Text", (victory.DefeatTextGroup = Make.Go("DefeatTextGroup", victory.transform)).transform, "Defeat");
+		// The reward tally (resources, experience per unit), then the replay choices.
+		victory.RewardGroup = Make.Go("RewardGroup", victory.transform);
+		victory.SoftCurrencyAmountText = Make.Go<Text>("SoftCurrencyAmountText", victory.RewardGroup.transform);
+		victory.HardCurrencyAmountText = Make.Go<Text>("HardCurrencyAmountText", victory.RewardGroup.transform);
+		victory.EnergyAmountText = Make.Go<Text>("EnergyAmountText", victory.RewardGroup.transform);
+		victory.EntityExperienceListPanel = Array.ConvertAll(Children<Transform>(victory.RewardGroup.transform, "ExperienceRow", victory.EntityExperienceListPanel.Length), t => t.gameObject);
+		victory.ReplayGroup = Make.Go("ReplayGroup", victory.transform);
+		Transform replay = victory.ReplayGroup.transform;
+		victory.ReplayButton = Make.Button("ReplayButton", replay, victory, "OnClickReplay").GetComponent<UnityEngine.UI.Button>();
+		victory.NextStageButton = Make.Button("NextStageButton", replay, victory, "OnClickNextStage").GetComponent<UnityEngine.UI.Button>();
 		Label("Label", victory.ReplayButton.transform, "Replay");
 		Label("Label", victory.NextStageButton.transform, "Next");
+		victory.ReplayCost = Make.Go<Text>("ReplayCost", victory.ReplayButton);
+		victory.NextStageCost = Make.Go<Text>("NextStageCost", victory.NextStageButton);
 		foreach (string method in new[] { "OnClickHome", "OnClickMap", "OnClickPrepare" })
 		{
-			Label("Label", Make.Button(method.Substring(7) + "Button", victory.transform, victory, method).transform, method.Substring(7));
+			Label("Label", Make.Button(method.Substring(7) + "Button", replay, victory, method).transform, method.Substring(7));
 		}
 		return Filled(victory.gameObject);
 	}

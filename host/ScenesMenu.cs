@@ -156,6 +156,8 @@ public static partial class Scenes
 		enemy.UnitIconPrefab = UnitIcon().gameObject;
 		screen.LevelEntryPrefab = NavEntry<LevelEntry>("Level", "SelectLevel", "TeamSetup");
 		screen.LevelEntryPrefab.GetComponent<LevelEntry>().EnemyEntryPrefab = Filled(enemy.gameObject);
+		Label("Text", screen.LevelEntryPrefab.GetComponent<LevelEntry>().LockedOverlay.transform, "Locked");
+		Label("Text", screen.LevelEntryPrefab.GetComponent<LevelEntry>().CompletedCheckmark.transform, "Finished");
 		return screen.gameObject;
 	}
 
@@ -187,7 +189,6 @@ public static partial class Scenes
 		pin.LevelInfoWindowPrefab.Button = pin.LevelInfoWindowPrefab.GetComponent<UnityEngine.UI.Button>();
 		map.PinPrefab = Filled(pin);
 		map.StringPrefab = Filled(Make.Prefab<LevelSelectStringEntry>("String"));
-		PushButton(screen, "TeamSetupScreenEnemyPreviewPopup", "Enemies");
 		return screen.gameObject;
 	}
 
@@ -243,7 +244,7 @@ public static partial class Scenes
 		info.StatsInfoPanel = Make.Go<CollectionInfoStatsGroup>("Stats", info);
 		info.StatsInfoPanel.StatPrefab = Filled(Make.Prefab("Stat", typeof(CollectionInfoTankStatEntry)));
 		info.SkillInfoPanel = Make.Go<CollectionInfoSkillGroup>("Skills", info);
-		info.SkillInfoPanel.SkillPrefab = Filled(Make.Prefab("Skill", typeof(CollectionInfoSkillEntry)));
+		info.SkillInfoPanel.SkillPrefab = SkillEntry();
 		info.SkillInfoPanel.SkillToolTip = Make.Go<ActionTooltip>("Tooltip", info.SkillInfoPanel);
 		return Filled(info);
 	}
@@ -267,6 +268,7 @@ public static partial class Scenes
 		Make.Go<SummonViewEntityDrag>("EntityDrag", info).TankInfo = info;
 		Listen(info.OpenNew, PlayerData.DataTypeFlag.Scroll);
 		screen.TankInfo = info;
+		SummonResultClip(screen, info);
 		var list = Make.Go<BlueprintList>("Blueprints", screen);
 		list.EntryTemplate = Make.Clickable(Make.Go<BlueprintEntry>("Blueprint", list));
 		Listen(list.EntryTemplate, PlayerData.DataTypeFlag.Scroll);
@@ -352,6 +354,7 @@ public static partial class Scenes
 		var screen = Screen<CollectionBrowserScreen>("CollectionBrowser");
 		var entry = Entry<CollectionBrowserUnitEntry>("Unit", "OnClickOverride");
 		entry.ScreenName = "CollectionInfo";
+		entry.TraversalType = ScreenManager.Traversal.Down;
 		entry.UnitIconPrefab = UnitIcon();
 		screen.CollectionEntityPrefab = Filled(entry.gameObject);
 		return screen.gameObject;

@@ -49,7 +49,8 @@ public class CharacterCollectionScreen : NavigationScreen
 
 	public void OnClickCollectionUnit(QueuedEventManager.QueuedEventType type, Dictionary<string, object> args)
 	{
-
+		GameData.Player.CurrentUnit = (string)args[CharacterCollectionScreenCollectionUnitEntry.UnitIdText];
+		PopulateSelectedUnit();
 	}
 
 	/// <summary>

@@ -106,7 +106,7 @@ public class ConnectivityMonitor : MonoBehaviour
         {
             if (currentReachability == NetworkReachability.NotReachable || currentServerAvailability == false)
             {
-                LostConnectivity();
+                LostConnectivity(currentReachability, currentServerAvailability);
             }
             else
             {
@@ -115,7 +115,7 @@ public class ConnectivityMonitor : MonoBehaviour
         }
     }
 
-    void LostConnectivity()
+    void LostConnectivity(NetworkReachability reachability, bool serverAvailable)
     {
         HasConnectivity = false;
 
@@ -126,7 +126,7 @@ public class ConnectivityMonitor : MonoBehaviour
         int desc = ERR_INTERNET_TEXT_ID;
 
         // If we are using (e.g. wireless data or wifi) but don't have a server connection assume the server is the problem.
-        if (DebugBreakInternet == false && _internetAvailable && !_serverAvailable)
+        if (DebugBreakInternet == false && reachability != NetworkReachability.NotReachable && !serverAvailable)
         {
             header = ERR_SERVER_HEADER_ID;
             desc = ERR_SERVER_TEXT_ID;

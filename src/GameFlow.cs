@@ -36,6 +36,7 @@ public class GameFlow
 	public void Clear()
 	{
 		QueuedEventManager.RemoveListener(QueuedEventManager.QueuedEventType.RequestFlowState, new QueuedEventManager.OnEvent(OnRequestFlowState));
+		DestroyState(ref _currentStateObject);
 	}
 
 	private void SetNextState(State state)

@@ -93,6 +93,11 @@ public class LevelEntry : MonoBehaviour
                 LockedOverlay.SetActive(!GameData.Player.HasUnlockedLevel(_levelKey));
             }
 
+            if (CompletedCheckmark != null)
+            {
+                CompletedCheckmark.SetActive(GameData.Player.HasBeatenLevel(_levelKey));
+            }
+
             if (EnemyEntryPrefab != null && EnemyList != null)
             {
                 foreach (KeyValuePair<string, LevelEnemyData> pair in levelData.Enemies)

@@ -40,7 +40,7 @@ public class PlayerData
     public bool UItestFlagsLoaded { get { return _uiTestFlagsLoaded; } }
 
     private string[] _currentLevelUnits = null;
-    private string _currentUnit = null;
+    private string _currentUnit = string.Empty;
 
     //need this mapping to search for the proper key from our keys.
     //gets set when we request the AB urls

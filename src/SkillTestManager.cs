@@ -195,7 +195,7 @@ public class SkillTestManager : MonoBehaviour
 		List<Consequence> actionConsequences = new List<Consequence>();
 		// A start-turn consequence goes in first, with -1 -1 arguments, so the action plays back
 		// as the start of a fresh turn.
-		ConsequenceHelpers.CreateConsequence_StartTurn(actionConsequences, _tankKey, Consequence.Context.PreAction, -1, -1);
+		ConsequenceHelpers.CreateConsequence_StartTurn(actionConsequences, TANK_NAME, Consequence.Context.PreAction, -1, -1);
 
 		EntityState entityState = EntityHelpers.GetEntityState(ClientState.Instance.Game, TANK_NAME);
 		ActionHelpers.ExecuteAction(ClientState.Instance.Game, entityState, gameAction, actionConsequences);

@@ -466,6 +466,8 @@ public class StateObjectWaitForLevelComplete : StateObject
   public void GiveUpSend()
   {
     ScreenManager.RequestScreen("Home", ScreenManager.Traversal.Root);
-    QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.ResetLevel);
+    // Only the LevelComplete state hears ResetLevel, so the reset it does is done here.
+    ClientState.Instance.Game.Clear();
+    UnityEngine.SceneManagement.SceneManager.LoadScene("Menu");
   }
 }

@@ -546,14 +546,10 @@ public class TeamSetupScreen : NavigationScreen
         {
             // remember the team for next time this level is played
             List<string> chosenTeamIds = new List<string>();
-            // Empty slots are dropped, so the saved team is compacted: units in slots 0 and 2
-            // become a two-entry array.
+            // Empty slots are kept, as the battle places position N in slot N.
             for (int i = 0; i < _leftTeamSize; i++)
             {
-                if (!string.IsNullOrEmpty(_leftTeamSelectedUnitId[i]))
-                {
-                    chosenTeamIds.Add(_leftTeamSelectedUnitId[i]);
-                }
+                chosenTeamIds.Add(_leftTeamSelectedUnitId[i]);
             }
             GameData.Player.CurrentLevelUnits = chosenTeamIds.ToArray();
 

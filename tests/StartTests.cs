@@ -8,20 +8,15 @@ using Xunit;
 /// </summary>
 public class StartTests
 {
-	static string NewDataFolder()
+	static bool Shows(string text)
 	{
-		return Path.Combine(Path.GetTempPath(), "tank-game-tests", Guid.NewGuid().ToString("N"));
-	}
-
-	static bool Shows(string text, float seconds = 120f)
-	{
-		return EngineHost.RunUntil(() => Launcher.ScreenText().Contains(text), seconds);
+		return TestData.Shows(text);
 	}
 
 	[Fact]
 	public void FirstStartAcceptsTheLegalDocumentsAndTouchReachesHome()
 	{
-		Launcher.Boot(NewDataFolder(), true);
+		TestData.Boot(TestData.NewDataFolder());
 		Assert.True(Shows("LegalPopup"));
 		string legal = Launcher.ScreenText();
 		Assert.Contains("Privacy Policy", legal);
@@ -40,15 +35,16 @@ public class StartTests
 	[Fact]
 	public void SecondStartLogsInWithTheStoredAccountAndShowsNoDocuments()
 	{
-		string data = NewDataFolder();
-		Launcher.Boot(data, true);
+		string data = TestData.NewDataFolder();
+		TestData.Boot(data);
 		Assert.True(Shows("LegalPopup"));
 		Launcher.Execute("click AcceptButton");
 		Assert.True(Shows("Touch to start"));
 		string user = PlayerPrefs.GetString("POPS_UserId");
 		string player = GameData.Player.GetAccountData().UID;
 
-		Launcher.Boot(data, true);
+		TestData.Boot(data);
+		Launcher.Frame();
 		Assert.True(Shows("Touch to start"));
 		Assert.DoesNotContain("LegalPopup", Launcher.ScreenText());
 		Assert.Equal(user, PlayerPrefs.GetString("POPS_UserId"));

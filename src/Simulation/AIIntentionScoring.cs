@@ -338,7 +338,7 @@ namespace Simulation
                 int defHeal = 0;
                 int defBuff = 0;
                 int offDmg = 0;
-                int score = CalculateZoneScore(offensivePositionalAdvantage[(int)zone], defensivePositionalAdvantage[(int)zone], skillsWithHeals, skillsWithBenificialEffects, ref defHeal, ref defBuff, ref offDmg);
+                int score = CalculateZoneScore(state, offensivePositionalAdvantage[(int)zone], defensivePositionalAdvantage[(int)zone], skillsWithHeals, skillsWithBenificialEffects, ref defHeal, ref defBuff, ref offDmg);
                 // Strict greater-than keeps the earliest zone on ties.
                 if (score > bestZoneScore)
                 {
@@ -436,7 +436,7 @@ namespace Simulation
 
                 // These movement multipliers come from ClientState's game state rather than the
                 // state passed in, unlike the skill multipliers.
-                int positionalAdvantageImprovementScore = intention.positionalAdvantageImprovementCnt * ClientState.Instance.Game.Ai.MovementEnemyPositionalAdvantageImprovementMultiplier;
+                int positionalAdvantageImprovementScore = intention.positionalAdvantageImprovementCnt * state.Ai.MovementEnemyPositionalAdvantageImprovementMultiplier;
 
                 intention.score = bestZoneScore - currentZoneScore + positionalAdvantageImprovementScore;
             }
@@ -446,7 +446,7 @@ namespace Simulation
         /// The ref outputs are reset first so the caller always gets only this zone's counts.
         /// Defensive counts score only when the unit has a heal or buff to give there.
         /// </summary>
-        private static int CalculateZoneScore(int offensivePositionalAdvantage, int defensivePositionalAdvantage, int skillsWithHeals, int skillsWithBenificialEffects, ref int defHeal, ref int defBuff, ref int offDmg)
+        private static int CalculateZoneScore(GameState state, int offensivePositionalAdvantage, int defensivePositionalAdvantage, int skillsWithHeals, int skillsWithBenificialEffects, ref int defHeal, ref int defBuff, ref int offDmg)
         {
             int score = 0;
             defHeal = 0;
@@ -455,12 +455,12 @@ namespace Simulation
             if (skillsWithHeals > 0 || skillsWithBenificialEffects > 0)
             {
                 defHeal = defensivePositionalAdvantage * skillsWithHeals;
-                score += defHeal * ClientState.Instance.Game.Ai.MovementDefensivePositionalAdvantageHealingMultiplier;
+                score += defHeal * state.Ai.MovementDefensivePositionalAdvantageHealingMultiplier;
                 defBuff = defensivePositionalAdvantage * skillsWithBenificialEffects;
-                score += defBuff * ClientState.Instance.Game.Ai.MovementDefensivePositionalAdvantageBuffMultiplier;
+                score += defBuff * state.Ai.MovementDefensivePositionalAdvantageBuffMultiplier;
             }
             offDmg = offensivePositionalAdvantage;
-            score += offDmg * ClientState.Instance.Game.Ai.MovementOffensivePositionalAdvantageMultiplier;
+            score += offDmg * state.Ai.MovementOffensivePositionalAdvantageMultiplier;
             return score;
         }
         #endregion

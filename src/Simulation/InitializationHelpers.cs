@@ -447,6 +447,8 @@ namespace Simulation
         public static void InitializeGameState(GameState s, int seed)
         {
             s.Random = new Randomizer(seed);
+            InitializeLevel(s, s.SizeX, s.SizeZ);
+            InitializeConstants(s);
 
             s.TeamState[(int)Team.Player] = new TeamState();
             s.TeamState[(int)Team.Player]._manaRechargeRate = 5000;
@@ -456,8 +458,8 @@ namespace Simulation
             s.TeamState[(int)Team.Enemy]._manaRechargeRate = 5000;
             s.TeamState[(int)Team.Enemy]._currentManaPoints = 0;
 
-            s.ActiveEntityState[(int)Team.Player] = new EntityState[4];
-            s.ActiveEntityState[(int)Team.Enemy] = new EntityState[4];
+            s.ActiveEntityState[(int)Team.Player] = new EntityState[2];
+            s.ActiveEntityState[(int)Team.Enemy] = new EntityState[2];
 
             s.ActiveEntityState[(int)Team.Player][0] = new EntityState();
             MovementHelpers.SetPosition(s, s.ActiveEntityState[(int)Team.Player][0], 2, 1);

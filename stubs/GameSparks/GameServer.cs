@@ -18,6 +18,9 @@ namespace GameSparks.Core
 		/// <summary>Folder of config.json, language.json, content.json and player.json.</summary>
 		public static string DataFolder = Path.Combine(AppContext.BaseDirectory, "GameSparksData");
 
+		/// <summary>When set, new players start without tutorial progress, so touch starts the intro combat tutorial.</summary>
+		public static bool NewPlayersPlayIntro;
+
 		static JObject _store;
 		static JArray _content;
 		static string _sessionUserId;
@@ -54,6 +57,8 @@ namespace GameSparks.Core
 			_store = null;
 			_content = null;
 			_sessionUserId = null;
+			GS.Available = false;
+			GS.Authenticated = false;
 			if (deleteFile && File.Exists(StorePath))
 			{
 				File.Delete(StorePath);
@@ -280,6 +285,10 @@ namespace GameSparks.Core
 			player["playerId"] = userId;
 			player["displayName"] = displayName;
 			player["lastLoginTimestamp"] = Now().ToString();
+			if (NewPlayersPlayIntro)
+			{
+				player["tutorialProgression"] = new JArray();
+			}
 			Fill(player, "levelInProgress", string.Empty);
 			foreach (string list in Lists.Where(l => !(player[l] is JArray)))
 			{

@@ -357,7 +357,7 @@ namespace UnityEngine
 	public class MeshFilter : Component { public Mesh mesh { get; set; } }
 	public class Collider : Component { }
 	public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; }
-	public class SphereCollider : Collider { }
+	public class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
 
 	public enum ForceMode
 	{
@@ -376,14 +376,32 @@ namespace UnityEngine
 	{
 		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
-		public Transform transform { get { return null; } }
+		public Transform transform { get; set; }
 	}
 
-	// Nothing is there to hit.
+	// Only sphere colliders on the mask's layers are there to hit (a tank's touch sphere); nothing else is.
 	public static class Physics
 	{
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			hitInfo = default;
+			float best = maxDistance;
+			foreach (SphereCollider s in Object.FindObjectsOfType<SphereCollider>())
+			{
+				Vector3 toCentre = s.transform.position + s.center - ray.origin;
+				float along = Vector3.Dot(toCentre, ray.direction);
+				Vector3 across = toCentre - ray.direction * along;
+				float miss = Vector3.Dot(across, across) - s.radius * s.radius;
+				float distance = along - (float)System.Math.Sqrt(Mathf.Max(0f, -miss));
+				if ((layerMask & (1 << s.gameObject.layer)) != 0 && miss <= 0f && distance >= 0f && distance <= best)
+				{
+					best = distance;
+					hitInfo = new RaycastHit { point = ray.origin + ray.direction * distance, transform = s.transform };
+				}
+			}
+			return hitInfo.transform != null;
+		}
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
 	}
@@ -417,8 +435,9 @@ namespace UnityEngine
 		public float aspect { get; set; } = Screen.width / (float)Screen.height;
 		public float fieldOfView { get; set; } = 60f;
 		public RenderTexture targetTexture { get; set; }
-		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
-		public Ray ScreenPointToRay(Vector3 pos) { return new Ray(transform.position, transform.forward); }
+		// A fixed top-down view: screen point (x, y) looks straight down onto world (x, z).
+		public Vector3 WorldToScreenPoint(Vector3 position) { return new Vector3(position.x, position.z, 1000f - position.y); }
+		public Ray ScreenPointToRay(Vector3 pos) { return new Ray(new Vector3(pos.x, 1000f, pos.y), Vector3.down); }
 	}
 
 	public class Canvas : Behaviour { public float scaleFactor { get; set; } = 1f; }

@@ -1,0 +1,122 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Summon, power-up and evolve, and the collection screens, played from the start program.
+/// </summary>
+public class CollectionTests
+{
+	static bool Shows(string text)
+	{
+		return TestData.Shows(text);
+	}
+
+	static bool Until(Func<bool> done)
+	{
+		return TestData.Until(done);
+	}
+
+	// A new player at Home (owning Striker grade 2, Guardian and Field Medic grade 1, one scroll of each kind).
+	static void StartAtHome()
+	{
+		TestData.StartAtHome();
+	}
+
+	static PlayerData_Entity Owned(string key)
+	{
+		return GameData.Player.GetAllEntityData().FirstOrDefault(e => e.Key == key);
+	}
+
+	[Fact]
+	public void OpeningAScrollUsesItAndShowsTheNewTank()
+	{
+		StartAtHome();
+		Launcher.Execute("click Summon");
+		Assert.True(Shows("Unknown Blueprint"));
+		Launcher.Execute("click Open");
+		Assert.True(Until(() => GameData.Player.GetAllEntityData().Count == 4));
+		Assert.Single(GameData.Player.GetAllScrolls().Values, s => s.Used);
+		PlayerData_Entity summoned = GameData.Player.GetAllEntityData().Last();
+		Assert.InRange(summoned.Grade, 1, 2);
+
+		// The result panel comes back on with the summon animation's result clip.
+		Launcher.Execute("send Summon PlayClip");
+		Assert.True(Shows("Name: \"" + GameData.Content.GetData<EntityData>(summoned.Key).Name + "\""));
+	}
+
+	[Fact]
+	public void TrainingConsumesTheMaterialAndWarnsOfAHigherGradeMaterial()
+	{
+		StartAtHome();
+		Launcher.Execute("click Power Up");
+		Launcher.Execute("click PowerUpScreenCollectionPopupButton");
+		Assert.True(Shows("<popup PowerUpScreenCollectionPopup>"));
+		Launcher.Execute("click Striker");
+		Assert.True(Shows("TankNameText: \"Striker\""));
+		Launcher.Execute("click Guardian");
+		Launcher.Execute("click TrainButton");
+		Assert.True(Until(() => Owned("TANK_GUARDIAN") == null));
+		Assert.Equal(50, Owned("TANK_STRIKER").Xp);
+		Assert.True(Shows("Number: \"50%\""));
+
+		// A material of a higher grade than the trained tank: the code warns first and Cancel sends nothing.
+		Launcher.Execute("click PowerUpScreenCollectionPopupButton");
+		Launcher.Execute("click Field Medic");
+		Assert.True(Shows("TankNameText: \"Field Medic\""));
+		Launcher.Execute("click Striker");
+		Launcher.Execute("click TrainButton");
+		Assert.True(Shows("higher grade than the tank you are training"));
+		Launcher.Execute("click Cancel");
+		Assert.Equal(2, GameData.Player.GetAllEntityData().Count);
+	}
+
+	[Fact]
+	public void EvolvingAFullyTrainedUnitRaisesItsGrade()
+	{
+		StartAtHome();
+		Launcher.Execute("click Cheats");
+		Launcher.Execute("click CHEAT_MaxLevelAllCharacters");
+		Assert.True(Until(() => Owned("TANK_GUARDIAN").Level == 5));
+		Launcher.Execute("click HomeButton");
+		Launcher.Execute("click Power Up");
+		Launcher.Execute("click PowerUpScreenCollectionPopupButton");
+		Launcher.Execute("click Guardian");
+		Launcher.Execute("click Field Medic");
+		Launcher.Execute("click TrainButton");
+		Assert.True(Until(() => Owned("TANK_GUARDIAN").Subgrade == 1));
+		Assert.True(Shows("PromoteCostText: \"500\""));
+		Launcher.Execute("click PromoteButton");
+		Assert.True(Until(() => Owned("TANK_GUARDIAN").Grade == 2));
+		Assert.Equal(1, Owned("TANK_GUARDIAN").Level);
+		Assert.Equal(4400, GameData.Player.GetResourceData("MANA").Amount);
+	}
+
+	[Fact]
+	public void CollectionScreensListTheUnitsAndShowOne()
+	{
+		StartAtHome();
+		Launcher.Execute("click Browse");
+		Assert.True(Shows("<screen CollectionBrowser>"));
+		string list = Launcher.ScreenText();
+		Assert.True(list.IndexOf("Striker") < list.IndexOf("Guardian") && list.IndexOf("Guardian") < list.IndexOf("Field Medic"));
+		Launcher.Execute("click Guardian");
+		Assert.True(Shows("<screen CollectionInfo>"));
+		Assert.Contains("Max level 5", Launcher.ScreenText());
+		Assert.Contains("Number: \"450\"", Launcher.ScreenText());
+		Launcher.Execute("click StatsInfoPopupButton");
+		Assert.True(Shows("Damage a tank can take."));
+
+		Launcher.Execute("click HomeButton");
+		Launcher.Execute("click See your tanks.");
+		Assert.True(Shows("<screen CharacterCollection>"));
+		Launcher.Execute("click Unit");
+		Assert.True(Shows("PreviewNameText: \"Field Medic\""));
+		Assert.Contains("InfoMaxLevelText: \"5\"", Launcher.ScreenText());
+	}
+}
