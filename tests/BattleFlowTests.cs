@@ -5,6 +5,7 @@ using System.Threading;
 using Simulation;
 using UnityEngine;
 using Xunit;
+using static TestData;
 
 /// <summary>
 /// A battle played as a player plays it: from Home through team setup into the Ingame scene the start builds,
@@ -13,16 +14,6 @@ using Xunit;
 public class BattleFlowTests
 {
 	const string Level = "LEVEL_01_02";
-
-	static bool Until(Func<bool> done, float seconds = 30f)
-	{
-		return TestData.Until(done, seconds);
-	}
-
-	static bool Shows(string text, float seconds = 30f)
-	{
-		return TestData.Shows(text, seconds);
-	}
 
 	static GameState Game
 	{

@@ -6,28 +6,13 @@ using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static TestData;
 
 /// <summary>
 /// Summon, power-up and evolve, and the collection screens, played from the start program.
 /// </summary>
 public class CollectionTests
 {
-	static bool Shows(string text)
-	{
-		return TestData.Shows(text);
-	}
-
-	static bool Until(Func<bool> done)
-	{
-		return TestData.Until(done);
-	}
-
-	// A new player at Home (owning Striker grade 2, Guardian and Field Medic grade 1, one scroll of each kind).
-	static void StartAtHome()
-	{
-		TestData.StartAtHome();
-	}
-
 	static PlayerData_Entity Owned(string key)
 	{
 		return GameData.Player.GetAllEntityData().FirstOrDefault(e => e.Key == key);

@@ -9,22 +9,13 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestData;
 
 /// <summary>
 /// The menu played from the start program: Home and navigation, campaign/world/level choice, team setup to battle start.
 /// </summary>
 public class MenuTests
 {
-	static bool Shows(string text)
-	{
-		return TestData.Shows(text);
-	}
-
-	static bool Until(Func<bool> done)
-	{
-		return TestData.Until(done);
-	}
-
 	// A new player at Home (no GameData left by an earlier start in this process), with the Home tutorial's two steps
 	// clicked away (the tutorial takes Escape first).
 	static void StartAtHome()

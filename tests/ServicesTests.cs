@@ -6,32 +6,13 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 /// <summary>
 /// Connectivity, telemetry, localization, assets, audio and backdrops, with the game started as a player starts it.
 /// </summary>
 public class ServicesTests
 {
-	static string NewDataFolder()
-	{
-		return TestData.NewDataFolder();
-	}
-
-	static bool Until(Func<bool> done, float seconds = 30f)
-	{
-		return TestData.Until(done, seconds);
-	}
-
-	static bool Shows(string text, float seconds = 30f)
-	{
-		return TestData.Shows(text, seconds);
-	}
-
-	static string Home(string data = null)
-	{
-		return TestData.StartAtHome(data);
-	}
-
 	// Runs the action with the console captured; returns a reader of what was printed so far.
 	static void Captured(Action<Func<string>> action)
 	{
@@ -51,7 +32,7 @@ public class ServicesTests
 	[Fact]
 	public void LosingTheConnectionShowsTheWarningAndRegainingItClearsIt()
 	{
-		Home();
+		StartAtHome();
 		Launcher.Execute("offline");
 		Assert.True(Shows("No internet connection", 10f));
 		Launcher.Execute("online");
@@ -63,7 +44,7 @@ public class ServicesTests
 	[Fact]
 	public void ServerLostWithTheInternetUpShowsTheServerWarning()
 	{
-		Home();
+		StartAtHome();
 		GameSparksConnector.SetAvailable(false);
 		Assert.True(Shows("Server unavailable", 10f));
 		GameSparksConnector.SetAvailable(true);
@@ -75,7 +56,7 @@ public class ServicesTests
 	{
 		Captured(text =>
 		{
-			Home();
+			StartAtHome();
 			// The Home tutorial's first step is a gameplay event, sent on the manager's polling interval.
 			Assert.True(Until(() => text().Contains("[telemetry] tutorial_action"), 30f));
 			Launcher.Execute("quit");
@@ -108,7 +89,7 @@ public class ServicesTests
 	[Fact]
 	public void TextsComeByUidFromTheLanguageAndThePlayersOverridesWin()
 	{
-		string data = Home();
+		string data = StartAtHome();
 		Assert.Contains("Header: \"Story\"", Launcher.ScreenText());
 		string store = Directory.GetFiles(data, "gamesparks-server.json", SearchOption.AllDirectories).Single();
 		JObject saved = JObject.Parse(File.ReadAllText(store));
@@ -147,7 +128,7 @@ public class ServicesTests
 	[Fact]
 	public void AudioCollectionsPlayTheirClipsForMusicAndClicks()
 	{
-		Home();
+		StartAtHome();
 		var handler = UnityEngine.Object.FindObjectOfType<AudioHandler>();
 		Assert.True(Until(() => handler.gameObject.GetComponents<AudioSource>().Any(s => s.clip != null && s.clip.name == "MUSIC_MENU" && s.volume == 1f), 10f));
 		Launcher.Execute("click Campaign");

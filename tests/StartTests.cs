@@ -2,17 +2,13 @@ using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static TestData;
 
 /// <summary>
 /// The game started as a player starts it: the start program boots the first scene and takes commands.
 /// </summary>
 public class StartTests
 {
-	static bool Shows(string text)
-	{
-		return TestData.Shows(text);
-	}
-
 	[Fact]
 	public void FirstStartAcceptsTheLegalDocumentsAndTouchReachesHome()
 	{

@@ -4,22 +4,13 @@ using System.Linq;
 using Simulation;
 using UnityEngine;
 using Xunit;
+using static TestData;
 
 /// <summary>
 /// Tutorials, cheats and debug, the skill test scene and the simulation harness, run from the start as a player runs them.
 /// </summary>
 public class ToolsTests
 {
-	static bool Shows(string text)
-	{
-		return TestData.Shows(text);
-	}
-
-	static bool Until(Func<bool> condition)
-	{
-		return TestData.Until(condition);
-	}
-
 	static string ToHome(bool intro = false)
 	{
 		string data = TestData.NewDataFolder();

@@ -434,8 +434,6 @@ namespace Simulation
                 // than now.
                 intention.positionalAdvantageImprovementCnt = offensiveAdvantageBeforeMove - tileBestEnemyOffAdvantages;
 
-                // These movement multipliers come from ClientState's game state rather than the
-                // state passed in, unlike the skill multipliers.
                 int positionalAdvantageImprovementScore = intention.positionalAdvantageImprovementCnt * state.Ai.MovementEnemyPositionalAdvantageImprovementMultiplier;
 
                 intention.score = bestZoneScore - currentZoneScore + positionalAdvantageImprovementScore;
