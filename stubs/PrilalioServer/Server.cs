@@ -1,4 +1,4 @@
-// Plain stand-in for the maker's account, legal-document, profile and telemetry services: an HTTP listener on loopback keeping its data in memory.
+// Plain stand-in for the maker's account, legal-document, profile and telemetry services: an HTTP listener on loopback keeping its data in memory, and in a file when the start names one.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

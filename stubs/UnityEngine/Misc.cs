@@ -1,4 +1,4 @@
-// Plain stand-in for the Unity engine: Debug, Application, PlayerPrefs, Resources, attributes and the inert parts (rendering, audio, physics, cameras, downloads).
+// Plain stand-in for the Unity engine: Debug, Application, PlayerPrefs, Resources, attributes and the inert parts (rendering, audio, downloads), a fixed top-down camera and a raycast against sphere colliders.
 using System;
 using System.Collections.Generic;
 using System.IO;
