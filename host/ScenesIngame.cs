@@ -44,7 +44,11 @@ public static partial class Scenes
 		Transform canvas = BattleView();
 		var manager = Make.Go<SkillTestManager>("SkillTestManager", canvas);
 		Make.Go<SimulationTestComponent>("SimulationTest");
-		Make.Go<TankTest>("TankTest");
+		var tankTest = Make.Go<TankTest>("TankTest");
+		foreach (string method in new[] { "ApplyForce", "Shoot", "ToggleDriving" })
+		{
+			Label("Text", Make.Button(method, canvas, tankTest, method).transform, method);
+		}
 		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/TANK_DEFAULT")).name = "TestTank";
 		foreach (string method in new[] { "RespawnTanks", "ReloadScripts", "VerifyCurrentTank", "VerifyAllTanks", "Exit" })
 		{

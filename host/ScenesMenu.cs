@@ -331,20 +331,7 @@ public static partial class Scenes
 			tab.AssociatedTab = (CharacterCollectionInfoPanel.Tab)i;
 		}
 		screen.InfoPanel = info;
-		var panel = Make.Go<CharacterCollectionPowerUpPanel>("PowerUpPanel", screen);
-		var material = Make.Prefab<CharacterCollectionMaterialUnitEntry>("Material");
-		material.UnitIconPrefab = UnitIcon().gameObject;
-		panel.MaterialUnitEntryPrefab = Filled(material.gameObject);
-		panel.PowerUpSlot = Children<CharacterCollectionScreenSelectedUnitEntry>(panel, "PowerUpSlot", panel.PowerUpSlot.Length);
-		foreach (var slot in panel.PowerUpSlot)
-		{
-			slot.EmptyPrefab = Make.Prefab("Empty");
-			slot.UnitIconPrefab = UnitIcon().gameObject;
-		}
-		panel.PowerUpButton = Make.Button("PowerUpButton", panel.transform, panel, "OnClickPowerUp").GetComponent<UnityEngine.UI.Button>();
-		panel.EvolveButton = Make.Button("EvolveButton", panel.transform, panel, "OnClickEvolve").GetComponent<UnityEngine.UI.Button>();
-		Label("Text", Make.Button("OkButton", panel.transform, panel, "OnClickOk").transform, "OK");
-		screen.PowerUpPanel = panel;
+		screen.PowerUpPanel = CollectionPowerUpPanel(info);
 		Listen(screen, PlayerData.DataTypeFlag.Entity);
 		return screen.gameObject;
 	}

@@ -59,8 +59,8 @@ public class TankTest : MonoBehaviour
 		{
 			if (_driving)
 			{
-				// Turning driving off sends the tank back to grid cell (0,0).
-				TankObject.Move(new Pos2d(0, 0));
+				// Turning driving off sends the tank back to grid cell (1,0).
+				TankObject.Move(new Pos2d(1, 0));
 				_driving = false;
 			}
 			else
@@ -73,20 +73,20 @@ public class TankTest : MonoBehaviour
 	private void UpdateDriving()
 	{
 		// A new target is issued only once the previous move has finished, so the tank shuttles
-		// between cells (0,0) and (0,2).
+		// between cells (1,0) and (1,2) (Move drives in from the tile behind, which column 0 lacks).
 		if (TankObject != null && !TankObject.IsMoving())
 		{
 			Pos2d gridPosition = new Pos2d();
 			int gridX, gridY;
 			GridVisualizationHelpers.GetGridPositionFromWorldPosition(TankObject.GetPosition(), out gridX, out gridY);
 
-			if (gridX == 0 && gridY == 0)
+			if (gridX == 1 && gridY == 0)
 			{
-				gridPosition = new Pos2d(0, 2);
+				gridPosition = new Pos2d(1, 2);
 			}
 			else
 			{
-				gridPosition = new Pos2d(0, 0);
+				gridPosition = new Pos2d(1, 0);
 			}
 
 			TankObject.Move(gridPosition);

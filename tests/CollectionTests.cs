@@ -36,6 +36,21 @@ public class CollectionTests
 	}
 
 	[Fact]
+	public void ARefusedScrollShowsTheNetworkErrorAndKeepsTheScroll()
+	{
+		StartAtHome();
+		// The server's MANA runs short while the client still shows enough, so the server refuses the opening.
+		var player = GameSparks.Core.GameServer.GetPlayer(GameData.Player.GetAccountData().UID);
+		player["resources"].First(r => (string)r["key"] == "MANA")["amount"] = 0;
+		Launcher.Execute("click Summon");
+		Assert.True(Shows("Unknown Blueprint"));
+		Launcher.Execute("click Open");
+		Assert.True(Shows("The blueprint could not be opened. Please try again."));
+		Assert.Equal(3, GameData.Player.GetAllEntityData().Count);
+		Assert.DoesNotContain(GameData.Player.GetAllScrolls().Values, s => s.Used);
+	}
+
+	[Fact]
 	public void TrainingConsumesTheMaterialAndWarnsOfAHigherGradeMaterial()
 	{
 		StartAtHome();
@@ -59,6 +74,25 @@ public class CollectionTests
 		Assert.True(Shows("higher grade than the tank you are training"));
 		Launcher.Execute("click Cancel");
 		Assert.Equal(2, GameData.Player.GetAllEntityData().Count);
+	}
+
+	[Fact]
+	public void CollectionPowerUpPanelFeedsTheChosenMaterialToTheShownUnit()
+	{
+		StartAtHome();
+		Launcher.Execute("click See your tanks.");
+		Launcher.Execute("click Unit");
+		Assert.True(Shows("PreviewNameText: \"Field Medic\""));
+		Launcher.Execute("click PowerUpTab");
+		Assert.True(Shows("MaterialUnit: [click]"));
+		Launcher.Execute("click Guardian");
+		Assert.True(Shows("PowerUpButtonText: \"100\""));
+		Launcher.Execute("click PowerUpButton");
+		Assert.True(Shows("PowerUpResultXPText: \"50.0%\""));
+		Assert.Null(Owned("TANK_GUARDIAN"));
+		Assert.Equal(50, Owned("TANK_MEDIC").Xp);
+		Launcher.Execute("click OkButton");
+		Assert.True(Until(() => Launcher.ScreenText().Split("MaterialUnit:").Length == 3));
 	}
 
 	[Fact]

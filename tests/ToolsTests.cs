@@ -122,6 +122,23 @@ public class ToolsTests
 	}
 
 	[Fact]
+	public void TankTestDrivesItsTankBetweenTwoCells()
+	{
+		ToHome();
+		Assert.True(Shows("<screen Home>"));
+		Launcher.Execute("click Cheats");
+		Launcher.Execute("click CHEAT_TestSkills");
+		Assert.True(Shows("ToggleDriving"));
+		Launcher.Execute("click ToggleDriving");
+		Tank tank = UnityEngine.Object.FindObjectOfType<TankTest>().TankObject;
+		Assert.True(Until(() =>
+		{
+			GridVisualizationHelpers.GetGridPositionFromWorldPosition(tank.GetPosition(), out int x, out int z);
+			return x == 1 && z == 2 && !tank.IsMoving();
+		}));
+	}
+
+	[Fact]
 	public void SimulationHarnessStepsItsSeededBattleOnSpace()
 	{
 		ToHome();
