@@ -195,7 +195,13 @@ public static partial class Scenes
 
 		var reward = Make.Prefab<RewardPopUp>("RewardPopup");
 		reward.TankIconPrefab = UnitIcon();
-		reward.ScrollLootBodyText = Make.Go<LocalizedTextDynamic>("ScrollLootBodyText", reward);
+		// Each loot's parts sit inside the container that RewardPopUp switches on and off.
+		reward.UnitLootContainer = Make.Go("UnitLootContainer", reward.transform);
+		reward.UnitLootTankIconSlot = Make.Go("UnitLootTankIconSlot", reward.UnitLootContainer.transform);
+		reward.ScrollLootContainer = Make.Go("ScrollLootContainer", reward.transform);
+		reward.ScrollLootImage = Make.Go<Image>("ScrollLootImage", reward.ScrollLootContainer.transform);
+		reward.ScrollLootHeaderText = Make.Go<Text>("ScrollLootHeaderText", reward.ScrollLootContainer.transform);
+		reward.ScrollLootBodyText = Make.Go<LocalizedTextDynamic>("ScrollLootBodyText", reward.ScrollLootContainer.transform);
 		reward.ScrollLootBodyText.Arguments = new string[2];
 		reward.ScrollLootBodyText.UniqueId = 1401;
 		Label("Text", Make.Button("OkButton", reward.transform, reward, "OnClickOk").transform, "OK");

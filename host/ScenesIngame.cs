@@ -34,6 +34,7 @@ public static partial class Scenes
 		var bar = Make.Go<ActionBar>("ActionBar", canvas);
 		var marker = Make.Prefab<ActionMarker>("ActionMarker");
 		bar.ActionIndicatorPrefab = Filled(marker.gameObject);
+		Make.Go<AreaHelpGroup>("AreaHelpGroup", canvas);
 		Trigger<TutorialTrigger>(canvas, TriggerCondition.OnStart).Id = "INGAME";
 		Trigger<MusicTrigger>(canvas, TriggerCondition.OnStart).Track = "musicBattle";
 		Tutorials(canvas);

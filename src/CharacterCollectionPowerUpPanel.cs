@@ -317,9 +317,9 @@ public class CharacterCollectionPowerUpPanel : MonoBehaviour {
                     )
                 );
                 int currentATK = ScalingHelpers.GetScaledStat(
-                    Simulation.Stat.CON,
+                    Simulation.Stat.ATK,
                     Simulation.EntityHelpers.GetStatBaseValue(
-                        Simulation.Stat.CON, unit
+                        Simulation.Stat.ATK, unit
                     ),
                     playerEntity.Level,
                     playerEntity.Grade
@@ -405,9 +405,9 @@ public class CharacterCollectionPowerUpPanel : MonoBehaviour {
                 );
 
                 int newATK = ScalingHelpers.GetScaledStat(
-                    Simulation.Stat.CON,
+                    Simulation.Stat.ATK,
                     Simulation.EntityHelpers.GetStatBaseValue(
-                        Simulation.Stat.CON, unit
+                        Simulation.Stat.ATK, unit
                     ),
                     newLevel,
                     newGrade
@@ -551,6 +551,8 @@ public class CharacterCollectionPowerUpPanel : MonoBehaviour {
             if(chosenIdList.Count > 0) {
                 // Store the current entity values so we can know what changed
                 BackupCurrentSelectionValues();
+
+                EntityConversion.RaiseEvolutionEvent(_entityId);
 
                 // We can now await the response.
                 SetState(State.ShowingUpgradeAnimation);
@@ -738,7 +740,7 @@ public class CharacterCollectionPowerUpPanel : MonoBehaviour {
 
                 int CON = ScalingHelpers.GetScaledStat(Simulation.Stat.CON, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.CON, unit), _backedUpLevel, _backedUpGrade);
                 _backedUpHP = Simulation.CombatHelpers.GetHealthFromConstitution(CON);
-                _backedUpATK = ScalingHelpers.GetScaledStat(Simulation.Stat.CON, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.CON, unit), _backedUpLevel, _backedUpGrade);
+                _backedUpATK = ScalingHelpers.GetScaledStat(Simulation.Stat.ATK, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.ATK, unit), _backedUpLevel, _backedUpGrade);
                 _backedUpARM = ScalingHelpers.GetScaledStat(Simulation.Stat.ARM, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.ARM, unit), _backedUpLevel, _backedUpGrade);
                 _backedUpPEN = ScalingHelpers.GetScaledStat(Simulation.Stat.PEN, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.PEN, unit), _backedUpLevel, _backedUpGrade);
             }
@@ -770,7 +772,7 @@ public class CharacterCollectionPowerUpPanel : MonoBehaviour {
 
                     int CON = ScalingHelpers.GetScaledStat(Simulation.Stat.CON, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.CON, unit), playerEntity.Level, playerEntity.Grade);
                     newMaxHP = Simulation.CombatHelpers.GetHealthFromConstitution(CON);
-                    newATK = ScalingHelpers.GetScaledStat(Simulation.Stat.CON, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.CON, unit), playerEntity.Level, playerEntity.Grade);
+                    newATK = ScalingHelpers.GetScaledStat(Simulation.Stat.ATK, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.ATK, unit), playerEntity.Level, playerEntity.Grade);
                     newARM = ScalingHelpers.GetScaledStat(Simulation.Stat.ARM, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.ARM, unit), playerEntity.Level, playerEntity.Grade);
                     newPEN = ScalingHelpers.GetScaledStat(Simulation.Stat.PEN, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.PEN, unit), playerEntity.Level, playerEntity.Grade);
 
@@ -917,7 +919,7 @@ public class CharacterCollectionPowerUpPanel : MonoBehaviour {
                         // Now recalculate all of the other stats
                         int CON = ScalingHelpers.GetScaledStat(Simulation.Stat.CON, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.CON, unit), _animatedLevel, _backedUpGrade);
                         int newMaxHP = Simulation.CombatHelpers.GetHealthFromConstitution(CON);
-                        int newATK = ScalingHelpers.GetScaledStat(Simulation.Stat.CON, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.CON, unit), _animatedLevel, _backedUpGrade);
+                        int newATK = ScalingHelpers.GetScaledStat(Simulation.Stat.ATK, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.ATK, unit), _animatedLevel, _backedUpGrade);
                         int newARM = ScalingHelpers.GetScaledStat(Simulation.Stat.ARM, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.ARM, unit), _animatedLevel, _backedUpGrade);
                         int newPEN = ScalingHelpers.GetScaledStat(Simulation.Stat.PEN, Simulation.EntityHelpers.GetStatBaseValue(Simulation.Stat.PEN, unit), _animatedLevel, _backedUpGrade);
 

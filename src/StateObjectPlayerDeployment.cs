@@ -281,6 +281,7 @@ public class StateObjectPlayerDeployment : StateObject
 			}
 
 			// Change to in game
+			QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.ExecuteDeployment);
 			QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.RequestFlowState, "state", GameFlow.State.InGame);
 
 			ImmediateEventManager.SendEvent(ImmediateEventManager.ImmediateEventType.RequestUIState, "state", GameFlow.State.InGame);
@@ -484,7 +485,7 @@ public class StateObjectPlayerDeployment : StateObject
 			for (int z = 0; z < states.GetLength(1); z++)
 			{
 				// The overlay is sized to the whole grid, so cells outside the player area are
-				// always Empty. The states array is built but not sent anywhere here.
+				// always Empty.
 				IntermediateDeploymentData data = GetDeploymentDataByPosition(x, z);
 				if (data != null)
 				{
@@ -503,6 +504,7 @@ public class StateObjectPlayerDeployment : StateObject
 				}
 			}
 		}
+		QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.ShowDeployableTiles, "state", states);
 	}
 
 	/// <summary>

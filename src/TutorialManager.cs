@@ -247,9 +247,7 @@ public class TutorialManager : MonoBehaviour
 		// Queue telemetry event
 		{
 			var dict = new Dictionary<string, object>();
-			// This reports LastCompletedStep, which has not changed yet, so it names the previous
-			// step and not the one just ended.
-			dict.Add("tutorial_step", state.LastCompletedStep);
+			dict.Add("tutorial_step", state.NextStep);
 			dict.Add("tutorial_name", state.Key);
 			dict.Add("time_spent", Mathf.FloorToInt(Time.time - state.TimeStartedStep));
 			dict.Add(TutorialActionActionString, "complete");

@@ -47,6 +47,19 @@ public class BattleFlowTests
 		}
 	}
 
+	// A finger on a grid tile, for one frame in that phase (put down, or lifted).
+	static void Finger(int x, int z, TouchPhase phase)
+	{
+		GridVisualizationHelpers.GetWorldPositionFromGridPosition(x, z, out Vector3 world);
+		EngineHost.SetTouches(new Touch { fingerId = 0, position = Camera.main.WorldToScreenPoint(world), phase = phase });
+		Launcher.Frame();
+	}
+
+	static bool Overlay(string state, int x, int z)
+	{
+		return GameObject.Find(string.Format("Deployment Overlay {0} [{1},{2}]", state, x, z)) != null;
+	}
+
 	static void Forfeit()
 	{
 		Launcher.Execute("click ExitBattleButton");
@@ -75,6 +88,10 @@ public class BattleFlowTests
 		Assert.All(GameData.Player.CurrentLevelUnits, id => Assert.True(GameData.Player.GetEntityData(id).Level > 1));
 
 		Assert.True(Until(() => { Launcher.Execute("click VictoryScreen"); return Launcher.ScreenText().Contains("RewardPopup"); }, 30f));
+		// A tank loot shows the tank alone: the scroll's parts sit in the container the popup hides.
+		UnityEngine.Object.FindObjectOfType<RewardPopUp>().SetRewardData(new VO_BattleRewards { Entities = new[] { Unit("TANK_STRIKER").Id } });
+		Assert.True(Shows("NameText: \"Striker\""), Launcher.ScreenText());
+		Assert.DoesNotContain("ScrollLoot", Launcher.ScreenText());
 		Launcher.Execute("click OkButton");
 		Assert.True(Shows("HomeButton"));
 		Launcher.Execute("click HomeButton");
@@ -86,8 +103,15 @@ public class BattleFlowTests
 	public void ManualTurnsTakeTheChosenSkillOnTheTappedEnemyAndTheChosenMove()
 	{
 		Deploy();
+		// Deployment marks each unit's tile; a finger held on the striker highlights its tile and shows its zone's hint.
+		Assert.True(Until(() => Overlay("Occupied", 3, 2) && Overlay("Empty", 1, 2)));
+		Finger(3, 2, TouchPhase.Began);
+		Assert.True(Until(() => Overlay("Highlighted", 3, 2) && Launcher.ScreenText().Contains("Positional advantage")));
+		Finger(3, 2, TouchPhase.Ended);
+		Assert.True(Until(() => !Launcher.ScreenText().Contains("Positional advantage")));
 		Launcher.Execute("drag 3 2 1 2");
 		Fight();
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<GameObject>(), go => go.name.StartsWith("Deployment Overlay"));
 		Assert.True(Shows("Main Gun"));
 		EntityState striker = Unit("TANK_STRIKER"), scout = Unit("Enemy_0_0");
 		Assert.Equal(striker.Id, Game.CurrentEntityId);

@@ -96,6 +96,34 @@ public class CollectionTests
 	}
 
 	[Fact]
+	public void CollectionPowerUpPanelShowsTheUnitsAttackAndEvolvesIt()
+	{
+		StartAtHome();
+		Launcher.Execute("click Cheats");
+		Launcher.Execute("click CHEAT_MaxLevelAllCharacters");
+		Assert.True(Until(() => Owned("TANK_GUARDIAN").Level == 5));
+		Launcher.Execute("click HomeButton");
+		Launcher.Execute("click See your tanks.");
+		Launcher.Execute("click Guardian");
+		Launcher.Execute("click PowerUpTab");
+		// The level 5 Guardian's ATK is 80 (its CON gives 900 HP).
+		Assert.True(Shows("InfoATKStatText: \"80\""));
+		Assert.Contains("PreviewPowerUpATKBeforeText: \"80\"", Launcher.ScreenText());
+
+		// A material of the same grade raises the max-level unit's subgrade, which opens evolution.
+		Launcher.Execute("click Field Medic");
+		Launcher.Execute("click PowerUpButton");
+		Assert.True(Until(() => Owned("TANK_GUARDIAN").Subgrade == 1));
+		Launcher.Execute("click OkButton");
+		Launcher.Execute("click Striker");
+		Assert.True(Shows("EvolveButtonText: \"500\""));
+		Launcher.Execute("click EvolveButton");
+		Assert.True(Until(() => Owned("TANK_GUARDIAN").Grade == 2));
+		Assert.True(Shows("PowerUpResultATKBeforeText: \"80\""));
+		Assert.Equal(4400, GameData.Player.GetResourceData("MANA").Amount);
+	}
+
+	[Fact]
 	public void EvolvingAFullyTrainedUnitRaisesItsGrade()
 	{
 		StartAtHome();

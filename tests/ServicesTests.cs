@@ -57,8 +57,10 @@ public class ServicesTests
 		Captured(text =>
 		{
 			StartAtHome();
-			// The Home tutorial's first step is a gameplay event, sent on the manager's polling interval.
-			Assert.True(Until(() => text().Contains("[telemetry] tutorial_action"), 30f));
+			// The Home tutorial's steps are gameplay events, sent on the manager's polling interval; a step's end names that step.
+			Assert.True(Shows("Welcome! Start the campaign here."));
+			Launcher.Execute("key Escape");
+			Assert.True(Until(() => text().Split('\n').Any(line => line.StartsWith("[telemetry] tutorial_action") && line.Contains("tutorial_step=0 ") && line.Contains("action=complete")), 30f));
 			Launcher.Execute("quit");
 			Assert.True(Until(() => text().Contains("[telemetry] exit_game exit_type=exit"), 10f));
 			string all = text();

@@ -37,11 +37,16 @@ public static class TestData
 	}
 
 	/// <summary>
-	/// Starts the game as the start program does, with no GameData left by an earlier start in this process.
+	/// Starts the game as the start program does, with no GameData or queued events left by an earlier start in this process.
 	/// </summary>
 	public static void Boot(string dataFolder)
 	{
 		typeof(GameData).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (string queue in new[] { "_eventQueue", "_processQueue" })
+		{
+			object events = typeof(Prilalio.Events.QueuedEventManager).GetField(queue, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			events.GetType().GetMethod("Clear").Invoke(events, null);
+		}
 		Launcher.Boot(dataFolder, true);
 	}
 
