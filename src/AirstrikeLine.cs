@@ -197,7 +197,7 @@ public class AirstrikeLine : VFXBase
 			// spawn bullets up to that point
 			// use _spawnedBullets to track currently spawned bullets
 
-			int shouldHaveBulletIndex = Mathf.FloorToInt(_hitEffectsCurrentOffset / BulletsPerMeter);
+			int shouldHaveBulletIndex = Mathf.FloorToInt(_hitEffectsCurrentOffset * BulletsPerMeter);
 			for (int bulletIndex=_spawnedBullets; bulletIndex<shouldHaveBulletIndex; ++bulletIndex)
 			{
 				float bulletOffsetIntoTravel = bulletIndex/BulletsPerMeter;
