@@ -426,7 +426,7 @@ public class AssetHelpers
 
     /// <summary>
     /// The ref arguments receive the parsed values. The return value is the inverse of the error
-    /// flag shared by all three parses.
+    /// flag shared by the server and path parses.
     /// </summary>
     public static bool GetBundleServerConfigFromMasterfile(JSONObject masterJSON, ref string bundleServer, ref string bundlePath, ref string bundleQuery)
     {
@@ -437,7 +437,9 @@ public class AssetHelpers
 		Prilalio.Json.JSONParserHelper.TryParseField(masterJSON, "RemoteBundlePath", ref bundlePath, ref err, ref errMsg);
 
 		// if the query doesnt exist, it's okay we'll just not pass a query value
-		Prilalio.Json.JSONParserHelper.TryParseField(masterJSON, "RemoteBundleVersionQuery", ref bundleQuery, ref err, ref errMsg);
+		bool queryErr = false;
+		string queryErrMsg = string.Empty;
+		Prilalio.Json.JSONParserHelper.TryParseField(masterJSON, "RemoteBundleVersionQuery", ref bundleQuery, ref queryErr, ref queryErrMsg);
 
 		if(err)
 		{
