@@ -307,9 +307,10 @@ public class AssetLoader : MonoBehaviour
 
             if (www.error != null)
             {
-                // An exception thrown inside a coroutine stops it, so this bundle is never
-                // downloaded and never reports loaded, and preload then never completes.
-                throw new System.Exception(string.Format("Error fetching asset bundle version info. Error: {0}, URL: {1}", www.error, www.url));
+                // The bundle is not downloaded, but it still reports loaded so preload can
+                // complete, as with a failed download.
+                Debug.LogError(string.Format("Error fetching asset bundle version info. Error: {0}, URL: {1}", www.error, www.url));
+                QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.AssetBundleLoaded, "bundleName", bundleName);
             }
             else
             {
