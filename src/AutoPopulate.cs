@@ -86,7 +86,7 @@ public class AutoPopulate : MonoBehaviour
 
     public static void DepopulateAll()
     {
-        foreach (var autoPopulate in _autoPopulates)
+        foreach (var autoPopulate in new List<AutoPopulate>(_autoPopulates))
         {
             autoPopulate.Depopulate();
         }
