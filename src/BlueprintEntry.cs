@@ -127,6 +127,11 @@ public class BlueprintEntry : MonoBehaviour
 	public void OnPlayerDataChanged(PlayerData.DataTypeFlag flags)
 	{
 		// Recounts whatever flags changed, since the count only depends on the player's scrolls.
+		bool selected = Highlight != null && Highlight.activeSelf;
 		Populate();
+		if (Highlight != null)
+		{
+			Highlight.SetActive(selected);
+		}
 	}
 }
