@@ -75,9 +75,14 @@ public class CollectionInfoStatsGroup : MonoBehaviour
                 CollectionInfoTankStatEntry statEntry = entry.Value.GetComponent<CollectionInfoTankStatEntry>();
                 if (statEntry != null)
                 {
-                    // Reorders each entry within its own container by OrderIndex. It assumes the
-                    // indices match the positions there.
-                    statEntry.transform.SetSiblingIndex(statEntry.OrderIndex);
+                    // Reorders each entry within its own container by OrderIndex. Right column
+                    // entries are offset by the cutoff so they start at position 0 there.
+                    int siblingIndex = statEntry.OrderIndex;
+                    if (!entry.Key.Equals(Stat.HP) && siblingIndex >= columnSpot)
+                    {
+                        siblingIndex -= columnSpot;
+                    }
+                    statEntry.transform.SetSiblingIndex(siblingIndex);
                 }
             }
 
