@@ -97,6 +97,7 @@ public class EntityDataholder : ContentDataHolder<EntityData>
 					canAdd &= !parseLocalError;
 					JSONParserHelper.TryParseField(skill, "key", ref skillKey, ref parseLocalError, ref errorMessage);
 					canAdd &= !parseLocalError;
+					canAdd &= skillSlot >= 0 && skillSlot < data.Skill.Length;
 
 					if (canAdd)
 					{
