@@ -732,8 +732,8 @@ public class EnumHelpers
 	}
 
 	/// <summary>
-	/// The parser expects "US", but GetBgFlagKeyFromFaction writes "BGFLAG_USA", so that key parses
-	/// to COUNT instead of USA.
+	/// The parser accepts "US" or "USA", so the "BGFLAG_USA" key from GetBgFlagKeyFromFaction parses
+	/// back to USA.
 	/// </summary>
 	public static Simulation.Faction GetFactionFromString(string s)
 	{
@@ -750,7 +750,7 @@ public class EnumHelpers
 				result = Simulation.Faction.UK;
 				return result;
 			}
-			if (a == "US")
+			if (a == "US" || a == "USA")
 			{
 				result = Simulation.Faction.USA;
 				return result;
