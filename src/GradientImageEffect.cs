@@ -13,6 +13,7 @@ public class GradientImageEffect : MonoBehaviour
     int _width = 128;
     int _height = 8;
     Gradient _oldGradient = new Gradient();
+    bool _forceUpdate = true;
 
     void Start()
     {
@@ -21,9 +22,10 @@ public class GradientImageEffect : MonoBehaviour
             _texture = new Texture2D(_width, _height);
         }
 
-        // Copying the keys here makes the first UpdateTexture see no change, so the texture stays
-        // unfilled until the gradient is edited.
+        // The keys are copied here; the first UpdateTexture still fills the texture because the
+        // first fill is forced.
         _oldGradient.SetKeys(Gradient.colorKeys, Gradient.alphaKeys);
+        UpdateTexture();
     }
 
     void UpdateTexture()
@@ -32,8 +34,9 @@ public class GradientImageEffect : MonoBehaviour
         {
             // Rebuilds only when one of 5 samples differs; a change between the sample points is
             // missed.
-            if (!GradientComparer.Equal(Gradient, _oldGradient, 5))
+            if (_forceUpdate || !GradientComparer.Equal(Gradient, _oldGradient, 5))
             {
+                _forceUpdate = false;
                 _oldGradient.SetKeys(Gradient.colorKeys, Gradient.alphaKeys);
 
                 Color[] colors = new Color[_width * _height];
