@@ -155,7 +155,8 @@ public class Gun : MonoBehaviour
 
             // The offset is applied to the cached rest position, so the barrel ends exactly back
             // at rest when retraction reaches 0.
-            BarrelObject.transform.localPosition = _originalPosition + _directions[(int)RetractionAxis] * RetractionDistance * retraction;
+            if ( BarrelObject != null )
+                BarrelObject.transform.localPosition = _originalPosition + _directions[(int)RetractionAxis] * RetractionDistance * retraction;
 
             yield return new WaitForEndOfFrame();
         }
