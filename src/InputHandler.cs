@@ -64,7 +64,7 @@ public class InputHandler : MonoBehaviour
 			Touch t = Input.touches[0];
 			touched |= t.phase == TouchPhase.Began;
 			dragged |= t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled;
-			released |= t.phase == TouchPhase.Ended;
+			released |= t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled;
 			position = t.position;
 		}
 
