@@ -105,7 +105,7 @@ public class LevelData
     /// </summary>
     public bool AddEnemy(LevelEnemyData enemy)
     {
-        if (enemy != null && !Enemies.ContainsKey(enemy.ID))
+        if (enemy != null && enemy.ID != null && !Enemies.ContainsKey(enemy.ID))
         {
             Enemies.Add(enemy.ID, enemy);
             return true;
@@ -175,7 +175,7 @@ public class LevelDataholder : ContentDataHolder<LevelData>
             foreach (var enemy in enemies.list)
             {
                 var enemyData = ParseEnemy(enemy, ref parsingError, ref errorMessage);
-                // AddEnemy fails only on a repeated ID, since ParseEnemy never returns null.
+                // AddEnemy fails only on a missing or repeated ID, since ParseEnemy never returns null.
                 if (data.AddEnemy(enemyData) == false)
                 {
                     parsingError = true;
