@@ -69,17 +69,19 @@ public class LevelScalingDataholder : ContentDataHolder<LevelScalingData>
                 float minLevelScale = 0f;
                 float maxLevelScale = 0f;
                 int maxLevel = 0;
+                bool earlierError = parsingError;
+                parsingError = false;
                 JSONParserHelper.TryParseField(entry, "grade", ref grade, ref parsingError, ref errorMessage);
                 JSONParserHelper.TryParseField(entry, "minLevelScale", ref minLevelScale, ref parsingError, ref errorMessage);
                 JSONParserHelper.TryParseField(entry, "maxLevelScale", ref maxLevelScale, ref parsingError, ref errorMessage);
                 JSONParserHelper.TryParseField(entry, "maxLevel", ref maxLevel, ref parsingError, ref errorMessage);
 
-                // parsingError is never reset, so after the first bad entry this and all later
-                // entries are skipped.
+                // parsingError is reset per entry, so only entries with a missing field are skipped.
                 if (parsingError == false)
                 {
                     data.AddGrade(grade, minLevelScale, maxLevelScale, maxLevel);
                 }
+                parsingError |= earlierError;
             }
         }
 
