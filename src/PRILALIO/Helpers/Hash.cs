@@ -12,12 +12,13 @@ namespace Prilalio.Helpers
         public static ulong CalculateHash(string hashString)
         {
             ulong toReturn = 0;
+            ulong power = 1;
 
             for (int index = 0; index < hashString.Length; ++index)
             {
-                // Math.Pow works in double, so from index 11 onward the power loses precision and
-                // the cast to ulong is no longer exact.
-                toReturn += hashString[index] * (ulong)System.Math.Pow(31, index);
+                // The power is kept as a ulong and wraps modulo 2^64 together with the sum.
+                toReturn = unchecked(toReturn + hashString[index] * power);
+                power = unchecked(power * 31);
             }
 
             return toReturn;
