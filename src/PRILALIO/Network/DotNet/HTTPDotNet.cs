@@ -110,9 +110,8 @@ namespace PRILALIO.Network.DotNet
                     // nowhere to put it.
                     if (request.Content == null)
                         continue;
-                    // The constructor accepts only a bare media type. A value with parameters,
-                    // such as a charset, throws FormatException.
-                    request.Content.Headers.ContentType = new MediaTypeHeaderValue(header.Value);
+                    // Parse accepts a media type with parameters, such as a charset.
+                    request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(header.Value);
                     // Only this exact string sets isJSON, and isJSON alone decides whether the
                     // request body is logged.
                     if(header.Value == "application/json")
