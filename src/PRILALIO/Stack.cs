@@ -26,9 +26,8 @@ namespace Prilalio
 			if (this._stack.Count > 0)
 			{
 				result = this._stack[this._stack.Count - 1];
-				// Remove deletes the first equal element, not the last index. With duplicate
-				// values, an earlier copy is removed and the order of the rest changes.
-				this._stack.Remove(result);
+				// Remove the top element by its index so earlier equal values stay in place.
+				this._stack.RemoveAt(this._stack.Count - 1);
 			}
 			return result;
 		}
