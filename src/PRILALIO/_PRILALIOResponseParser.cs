@@ -33,7 +33,7 @@ namespace PRILALIO
                 {
                     try
                     {
-                        var body = System.Text.Encoding.UTF8.GetString(this.httpResponse.Body);
+                        var body = this.httpResponse.Body != null ? System.Text.Encoding.UTF8.GetString(this.httpResponse.Body) : String.Empty;
                         // An empty or whitespace body is normal for 204 and 205 replies and is not
                         // marked malformed.
                         if (string.IsNullOrWhiteSpace(body))
