@@ -155,11 +155,11 @@ public class PlaybackFactory_ActionSkill
                     {
                         // add in delay between the hits if this is not the very first hit
                         PlaybackSegment delaySegment = PlaybackFactory.CreateDelaySegment(hit * effectScript.HitDelay);
-                        parent.AddSegment(delaySegment);
+                        hitPlaybackNode.AddSegment(delaySegment);
 
-                        // make sure that previous hit has finished before playing the next one
+                        // make sure that the delay has finished before playing this hit
                         PlaybackSegment waitSegment = PlaybackFactory.CreateWaitForAllSegment();
-                        parent.AddSegment(waitSegment);
+                        hitPlaybackNode.AddSegment(waitSegment);
                     }
                 }
 
