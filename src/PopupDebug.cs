@@ -72,9 +72,9 @@ public class PopupDebug : Popup
     {
         Clear();
 
-        // Dereferences CloseButton without a null check, so the field must be assigned; its real
+        // Shows CloseButton when it is assigned; its real
         // visibility is set further down.
-        CloseButton.SetActive(true);
+        if (CloseButton != null) CloseButton.SetActive(true);
 
         if (HeaderPanel != null)
         {
