@@ -285,6 +285,11 @@ public class PopupManager : MonoBehaviour
 
     private void RepositionPopupBackground()
     {
+        if (_popupBackground == null)
+        {
+            return;
+        }
+
         if (!_activePopups.IsEmpty())
         {
             // With n popups plus the backdrop, index n-1 puts it right below the top popup.
