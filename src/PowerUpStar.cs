@@ -127,6 +127,7 @@ public class PowerUpStar : MonoBehaviour
     {
         if (_animator == null)
         {
+            _state = newState;
             UpdateIconImage();
             return;
         }

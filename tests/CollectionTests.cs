@@ -142,6 +142,9 @@ public class CollectionTests
 		Assert.True(Until(() => Owned("TANK_GUARDIAN").Grade == 2));
 		Assert.Equal(1, Owned("TANK_GUARDIAN").Level);
 		Assert.Equal(4400, GameData.Player.GetResourceData("MANA").Amount);
+		// The new grade's stars turn silver (the gold subgrade star is spent).
+		Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<PowerUpStar>().Count(star => star.SilverStarIcon.gameObject.activeInHierarchy) == 2));
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<PowerUpStar>(), star => star.GoldStarIcon.gameObject.activeInHierarchy);
 	}
 
 	[Fact]
