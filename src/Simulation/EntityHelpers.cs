@@ -202,7 +202,7 @@ namespace Simulation
 			List<EntityState> allEntitiesOfTeam = GetAllEntitiesOfTeam(state, team);
 			for (int i = allEntitiesOfTeam.Count - 1; i >= 0; i--)
 			{
-				if (IsAlive(allEntitiesOfTeam[i]))
+				if (allEntitiesOfTeam[i] == null || IsAlive(allEntitiesOfTeam[i]))
 				{
 					allEntitiesOfTeam.RemoveAt(i);
 				}
@@ -246,7 +246,7 @@ namespace Simulation
 			List<EntityState> allEntitiesOfTeam = GetAllEntitiesOfTeam(state, team);
 			for (int i = allEntitiesOfTeam.Count - 1; i >= 0; i--)
 			{
-				if (!IsAlive(allEntitiesOfTeam[i]))
+				if (allEntitiesOfTeam[i] == null || !IsAlive(allEntitiesOfTeam[i]))
 				{
 					allEntitiesOfTeam.RemoveAt(i);
 				}
