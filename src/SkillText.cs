@@ -60,6 +60,7 @@ public class SkillText : MonoBehaviour
     {
         _velocity.Set(_velocity.x, _velocity.y - 9.82f * Time.deltaTime * StateObjectInGame.SpeedScale, _velocity.z);
         _position += _velocity * Time.deltaTime * StateObjectInGame.SpeedScale;
+        UpdatePosition();
         _time += Time.deltaTime * StateObjectInGame.SpeedScale;
 
         float t = _time / LifeTime;

@@ -78,6 +78,13 @@ public class BattleFlowTests
 			Launcher.Execute("click SpeedToggleButton");
 		}
 
+		// A skill's name rises from its tank as the battle plays.
+		SkillText skillText = null;
+		Assert.True(Until(() => (skillText = UnityEngine.Object.FindObjectOfType<SkillText>()) != null, 60f));
+		Vector3 textStart = skillText.transform.position;
+		Launcher.Frame();
+		Assert.NotEqual(textStart, skillText.transform.position);
+
 		Assert.True(Shows("\"Victory\"", 120f));
 		Assert.Equal(Team.Player, Game.Winner);
 		Assert.Equal(1, Game.CurrentRoomIndex);
