@@ -508,7 +508,7 @@ public class StateObjectPlayerDeployment : StateObject
 	}
 
 	/// <summary>
-	/// Rebuilds occupancy in the temporary state from the entities' current positions so that
+	/// Rebuilds occupancy in the temporary state from the edited deployment positions so that
 	/// targeting previews reflect the layout being edited.
 	/// </summary>
 	private void UpdateTargetingInformation()
@@ -528,7 +528,7 @@ public class StateObjectPlayerDeployment : StateObject
 				EntityState entityState = EntityHelpers.GetEntityState(_temporaryGameState, _deploymentList[i]._id);
 				if (entityState != null)
 				{
-					Simulation.MovementHelpers.SetPosition(ClientState.Instance.Game, entityState, entityState.Position.X, entityState.Position.Z, false);
+					Simulation.MovementHelpers.SetPosition(ClientState.Instance.Game, entityState, _deploymentList[i]._posX, _deploymentList[i]._posZ, false);
 				}
 			}
 		}
