@@ -24,7 +24,15 @@ public class TankVerification
 	/// </summary>
 	public static void VerifyTankPrintLog(string key, ref int warnings, ref StringBuilder sbWarnings, ref int errors, ref StringBuilder sbErrors)
 	{
+		int startWarnings = warnings;
+		int startErrors = errors;
+		int startWarningsLength = sbWarnings.Length;
+		int startErrorsLength = sbErrors.Length;
+
 		VerifyTank(key, ref warnings, ref sbWarnings, ref errors, ref sbErrors);
+
+		int tankWarnings = warnings - startWarnings;
+		int tankErrors = errors - startErrors;
 
 		string tankName = key;
 		EntityData entityData = GameData.Content.GetData<EntityData>(key);
@@ -33,17 +41,17 @@ public class TankVerification
 			tankName = entityData.Name;
 		}
 
-		if (warnings > 0)
+		if (tankWarnings > 0)
 		{
-			Debug.LogWarning(string.Format("WARNING ({0}) in tank: {1} ({2}){3}", warnings, key, tankName, sbWarnings.ToString()));
+			Debug.LogWarning(string.Format("WARNING ({0}) in tank: {1} ({2}){3}", tankWarnings, key, tankName, sbWarnings.ToString(startWarningsLength, sbWarnings.Length - startWarningsLength)));
 		}
 
-		if (errors > 0)
+		if (tankErrors > 0)
 		{
-			Debug.LogError(string.Format("ERRORS ({0}) in tank: {1} ({2}){3}", errors, key, tankName, sbErrors.ToString()));
+			Debug.LogError(string.Format("ERRORS ({0}) in tank: {1} ({2}){3}", tankErrors, key, tankName, sbErrors.ToString(startErrorsLength, sbErrors.Length - startErrorsLength)));
 		}
 
-		if (warnings == 0 && errors == 0)
+		if (tankWarnings == 0 && tankErrors == 0)
 		{
 			Debug.Log(string.Format("No errors or warnings in tank: {0} ({1}). Good job!", key, tankName));
 		}
@@ -395,8 +403,8 @@ public class TankVerification
 		int shadowCount = 0;
 		for (int i = 0; i < meshes.Length; ++i)
 		{
-			// Assumes every renderer has a shared material.
-			if (meshes[i].sharedMaterial.name.CompareTo("Shadow") == 0)
+			// Renderers without a shared material are skipped.
+			if (meshes[i].sharedMaterial != null && meshes[i].sharedMaterial.name.CompareTo("Shadow") == 0)
 			{
 				shadowCount++;
 			}
