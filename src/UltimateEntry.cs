@@ -66,11 +66,13 @@ public class UltimateEntry : MonoBehaviour
     public void Start()
     {
         QueuedEventManager.AddListener(QueuedEventManager.QueuedEventType.TriggerDeath, OnTriggerDeath);
+        QueuedEventManager.AddListener(QueuedEventManager.QueuedEventType.TriggerUltimate, OnTriggerUltimate);
     }
 
     public void OnDestroy()
     {
         QueuedEventManager.RemoveListener(QueuedEventManager.QueuedEventType.TriggerDeath, OnTriggerDeath);
+        QueuedEventManager.RemoveListener(QueuedEventManager.QueuedEventType.TriggerUltimate, OnTriggerUltimate);
     }
 
     void Update()

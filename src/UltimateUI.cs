@@ -143,6 +143,7 @@ public class UltimateUI : MonoBehaviour
                     args = new System.Collections.Generic.Dictionary<string, object>();
                     args.Add("entityId", entityId);
                     args.Add("skillId", skillId);
+                    QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.TriggerUltimate, args);
                 }
                     break;
 

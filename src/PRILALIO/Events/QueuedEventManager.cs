@@ -198,6 +198,7 @@ namespace Prilalio.Events
             Telemetry_ResourceAmountChanged,
             Telemetry_BattleAction,
             Telemetry_BattleTanks,
+            TriggerUltimate,
             Count,
         }
 
