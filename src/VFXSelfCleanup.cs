@@ -35,8 +35,8 @@ public class VFXSelfCleanup : VFXBase
 
     bool AnimatorIsPlaying(Animator animator)
     {
-        // A state counts as playing while normalizedTime is below the clip length in seconds; only
+        // A state counts as playing while normalizedTime is below 1 (one full pass of the clip); only
         // layer 0 is checked.
-        return animator.GetCurrentAnimatorStateInfo(0).length > animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+        return animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1f;
     }
 }
