@@ -1,4 +1,4 @@
-// Left out of the build (see README.md): a third copy of Account.Login (SDK.Account.Account.cs holds the one built), moved here from SDK.9.cs.
+// Left out of the build (see README.md): a third copy of Account.Login (SDK.Account.Account.cs holds the one built), moved here from SDK.Account.ShadowLogin.cs.
 using System;
 using System.Threading.Tasks;
 using PRILALIO;

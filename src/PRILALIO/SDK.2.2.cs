@@ -1,6 +1,0 @@
-namespace PRILALIO
-{
-    public static partial class SDK
-    {
-    }
-}
