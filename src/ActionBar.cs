@@ -50,7 +50,7 @@ public class ActionBar : MonoBehaviour
     private void UpdateAllIndicators(bool snap)
     {
         // Tick span that maps to the bar's edge; markers further away than this go past the edge.
-        int fastTier = ActionHelpers.GetActionCostFromSpeed(80, 300);
+        int fastTier = ActionHelpers.GetActionCostFromSpeed(80, Constants.BaseLineActionCost);
 
         if (ActionIndicatorGroup != null)
         {

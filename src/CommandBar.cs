@@ -23,7 +23,7 @@ public class CommandBar : MonoBehaviour
         if (ManaBarSlider != null)
         {
             ManaBarSlider.minValue = 0;
-            ManaBarSlider.maxValue = 10;
+            ManaBarSlider.maxValue = Constants.NbrManaSegments;
             ManaBarSlider.value = 0;
         }
         _currentMana = 0;
@@ -66,7 +66,7 @@ public class CommandBar : MonoBehaviour
 
             // The text shows whole points clamped to 0..10, while the bar keeps the fractional
             // value.
-            int currentIntCommandPoints = Mathf.Clamp(Mathf.FloorToInt(currentCommandPoints), 0, 10);
+            int currentIntCommandPoints = Mathf.Clamp(Mathf.FloorToInt(currentCommandPoints), 0, Constants.NbrManaSegments);
             if (CurrentManaText != null)
             {
                 CurrentManaText.text = currentIntCommandPoints.ToString();

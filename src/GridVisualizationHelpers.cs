@@ -19,8 +19,8 @@ public class GridVisualizationHelpers{
     {
         // Grid cells are 15 world units wide; flooring makes x = 29 fall in cell 1 and x = -1 in
         // cell -1.
-        var xWorld = worldPosition.x / 15f;
-        var zWorld = worldPosition.z / 15f;
+        var xWorld = worldPosition.x / VisualizationConstants.TileSizeX;
+        var zWorld = worldPosition.z / VisualizationConstants.TileSizeZ;
         
         x = Mathf.FloorToInt(xWorld);
         z = Mathf.FloorToInt(zWorld);
@@ -31,14 +31,14 @@ public class GridVisualizationHelpers{
     /// </summary>
     public static void GetWorldPositionFromGridPosition(float x, float z, out Vector3 worldPosition)
     {
-        worldPosition = new Vector3(x * 15f + 7.5f, 0f, z * 15f + 7.5f);
+        worldPosition = new Vector3(x * VisualizationConstants.TileSizeX + 7.5f, 0f, z * VisualizationConstants.TileSizeZ + 7.5f);
     }
 
     public static void TransformWorldSpaceToGridSpace(ref Vector3 worldPosition)
     {
         // Takes off half a cell (7.5) before scaling, so a cell centre maps to a whole number: x =
         // 22.5 gives 1.
-        worldPosition.x = (worldPosition.x - 7.5f) / 15f;
-        worldPosition.z = (worldPosition.z - 7.5f) / 15f;
+        worldPosition.x = (worldPosition.x - 7.5f) / VisualizationConstants.TileSizeX;
+        worldPosition.z = (worldPosition.z - 7.5f) / VisualizationConstants.TileSizeZ;
     }
 }

@@ -257,8 +257,8 @@ public class LevelVisualization : MonoBehaviour {
             if (x >= 0 && x < ClientState.Instance.Game.SizeX &&
                 z >= 0 && z < ClientState.Instance.Game.SizeZ) {
 
-                float posX = 15f * x;
-                float posZ = 15f * z;
+                float posX = VisualizationConstants.TileSizeX * x;
+                float posZ = VisualizationConstants.TileSizeZ * z;
 
                 m_HighlightedTile.transform.position = new Vector3(posX, 0, posZ);
                 m_HighlightedTile.SetActive(true);

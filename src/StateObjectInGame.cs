@@ -28,7 +28,7 @@ public class StateObjectInGame : StateObject
     /// <summary>
     /// Speed scale 1, 2 or 3 gives 100, 200 or 300 ticks per second.
     /// </summary>
-    public static int GetTicksPerSecond() { return 100 * _speedScale; }
+    public static int GetTicksPerSecond() { return Simulation.Constants.DefaultTicksPerSecond * _speedScale; }
 
     private static bool _paused = false;
     public static bool IsPaused { get { return _paused; } }

@@ -57,7 +57,7 @@ public class TeamSetupScreen : NavigationScreen
     /// _leftTeamSize is used, so with 5 slots the first 3 go to the upper panel and the last 2 to
     /// the lower.
     /// </summary>
-    private Row[] RowOrder = new Row[8]
+    private Row[] RowOrder = new Row[MaxNumberOfSlots]
     {
         Row.Upper,
         Row.Upper,

@@ -20,18 +20,18 @@ namespace Simulation
 			
 			if (HasElementalAdvantage(sourceEntity.Element, targetEntity.Element))
 			{
-				advantage += 15;
+				advantage += Constants.ElementalAdvantageDamageIncrease;
 			}
 			else if (HasElementalDisadvantage(sourceEntity.Element, targetEntity.Element))
 			{
-				advantage -= 15;
+				advantage -= Constants.ElementalDisadvantageDamageDecrease;
 			}
 
 			// The attacker's own zone is tested against the target's flags. A support-zone
 			// attacker never gets this bonus.
 			if (HasOffensivePositionalAdvantage(sourceEntity._zone, targetEntity._targetZoneFlags))
 			{
-				advantage += 15;
+				advantage += Constants.PositionalAdvantageDamageIncrease;
 			}
 
 			return advantage;
@@ -106,7 +106,7 @@ namespace Simulation
 
 			if (attackerHasElementDisadvantage)
 			{
-				glanceProbability += 50;
+				glanceProbability += Constants.ElementalDisadvantageGlancingBonus;
 			}
 
 			// Check against probability. If success, then it is a glancing hit.
@@ -227,7 +227,7 @@ namespace Simulation
 			// Armour counts double against penetration, and the extra is floored at 0 so
 			// penetration never boosts damage. For example, ARM 100 and PEN 50 give 1000+450=1450,
 			// so 145 damage becomes 100.
-			int totalRateDmgPercent = 1000 + Math.Max(0, (targetArmor * 6) - (sourcePenetration * 3));
+			int totalRateDmgPercent = 1000 + Math.Max(0, (targetArmor * Constants.ArmorMitigationMultiplier) - (sourcePenetration * Constants.PenetrationMitigationMultiplier));
 
 			// Convert the calulated damage into a 0-1000 range
 			// We will then scale the dmg to its final result and round to whole integer
@@ -283,11 +283,11 @@ namespace Simulation
 					int improvedPowerCoeff = 100;
 					if (BuffHelpers.HasBuff(entityState, Buff.PowerIncrease))
 					{
-						improvedPowerCoeff += 50;
+						improvedPowerCoeff += Constants.AttackIncreaseBonus;
 					}
 					if (BuffHelpers.HasBuff(entityState, Buff.PowerDecrease))
 					{
-						improvedPowerCoeff -= 50;
+						improvedPowerCoeff -= Constants.AttackDecreaseReduction;
 					}
 					statValue = (statValue * improvedPowerCoeff) / 100;
 					break;
@@ -296,11 +296,11 @@ namespace Simulation
 					int improvedDefenceCoeff = 100;
 					if (BuffHelpers.HasBuff(entityState, Buff.DefenseIncrease))
 					{
-						improvedDefenceCoeff += 50;
+						improvedDefenceCoeff += Constants.DefenseIncreaseBonus;
 					}
 					if (BuffHelpers.HasBuff(entityState, Buff.DefenseDecrease))
 					{
-						improvedDefenceCoeff -= 70;
+						improvedDefenceCoeff -= Constants.DefenseDecreaseReduction;
 					}
 					statValue = (statValue * improvedDefenceCoeff) / 100;
 					break;
@@ -309,11 +309,11 @@ namespace Simulation
 					int improvedPenCoeff = 100;
 					if (BuffHelpers.HasBuff(entityState, Buff.PenetrationIncrease))
 					{
-						improvedPenCoeff += 50;
+						improvedPenCoeff += Constants.PenetrationIncreaseBonus;
 					}
 					if (BuffHelpers.HasBuff(entityState, Buff.PenetrationDecrease))
 					{
-						improvedPenCoeff -= 70;
+						improvedPenCoeff -= Constants.PenetrationDecreaseReduction;
 					}
 					statValue = (statValue * improvedPenCoeff) / 100;
 					break;
@@ -322,11 +322,11 @@ namespace Simulation
 					int improvedSpeedCoeff = 100;
 					if (BuffHelpers.HasBuff(entityState, Buff.InitiativeIncrease))
 					{
-						improvedSpeedCoeff += 30;
+						improvedSpeedCoeff += Constants.SpeedIncreaseBonus;
 					}
 					if (BuffHelpers.HasBuff(entityState, Buff.InitiativeDecrease))
 					{
-						improvedSpeedCoeff -= 30;
+						improvedSpeedCoeff -= Constants.SpeedDecreaseReduction;
 					}
 					statValue = (statValue * improvedSpeedCoeff) / 100;
 					break;
@@ -375,8 +375,8 @@ namespace Simulation
 
 			// SPD does not add additional skill bar size. Higher SPD will result in a smaller skill bar on next turn
 			// Since higher SPD == faster, it means more actions inside same window, which is same as smaller skill bar size.
-			int skillBarSizeBefore = ActionHelpers.GetActionCostFromSpeed(spdBefore, 300);
-			int skillBarSizeAfter = ActionHelpers.GetActionCostFromSpeed(spdAfter, 300);
+			int skillBarSizeBefore = ActionHelpers.GetActionCostFromSpeed(spdBefore, Constants.BaseLineActionCost);
+			int skillBarSizeAfter = ActionHelpers.GetActionCostFromSpeed(spdAfter, Constants.BaseLineActionCost);
 
 			// we get the window current entity is in, based on its current skill bar length
 			int lastActionCost = entityState.LastActionCost;

@@ -52,7 +52,7 @@ namespace Simulation
 			bool hasGlanceIncrease = BuffHelpers.HasBuff(entityState, Buff.GlancingIncrease);
 			if (hasGlanceIncrease)
 			{
-				bonus += 50;
+				bonus += Constants.GlancingDebuffGlancingBonus;
 			}
 
 			return bonus;
@@ -66,7 +66,7 @@ namespace Simulation
 			bool attackerHasCriticalIncrease = BuffHelpers.HasBuff(entityState, Buff.CritRateIncrease);
 			if (attackerHasCriticalIncrease)
 			{
-				bonus += 50;
+				bonus += Constants.CriticalIncreaseCriticalChanceBonus;
 			}
 
 			return bonus;
@@ -80,7 +80,7 @@ namespace Simulation
 			bool targetHasCriticalBlock = BuffHelpers.HasBuff(entityState, Buff.CritRateProtection);
 			if (targetHasCriticalBlock)
 			{
-				resistance += 50;
+				resistance += Constants.CriticalProtectionCriticalChanceDecrease;
 			}
 
 			return resistance;

@@ -108,7 +108,7 @@ namespace Simulation
             }
         };
 
-        public TeamState[] TeamState = new TeamState[2];
+        public TeamState[] TeamState = new TeamState[(int)Team.Count];
 
         #region Properties
 
@@ -159,7 +159,7 @@ namespace Simulation
         /// Index 1 is replaced by SetNextRoom and SetActiveRoom, so it points at the same array as
         /// the current EnemyRooms entry, not at a copy.
         /// </summary>
-        public EntityState[][] ActiveEntityState = new EntityState[2][]; // 0 = player, 1 = enemy
+        public EntityState[][] ActiveEntityState = new EntityState[(int)Team.Count][]; // 0 = player, 1 = enemy
 
         public EntityState[][] EnemyRooms;
 

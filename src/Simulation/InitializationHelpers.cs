@@ -432,11 +432,11 @@ namespace Simulation
         public static void InitializeTeamStates(GameState game)
         {
             game.TeamState[(int)Team.Player] = new TeamState();
-            game.TeamState[(int)Team.Player]._manaRechargeRate = 5000;
+            game.TeamState[(int)Team.Player]._manaRechargeRate = Constants.DefaultManaPointRechargeRatePerTick;
             game.TeamState[(int)Team.Player]._currentManaPoints = 0;
 
             game.TeamState[(int)Team.Enemy] = new TeamState();
-            game.TeamState[(int)Team.Enemy]._manaRechargeRate = 5000;
+            game.TeamState[(int)Team.Enemy]._manaRechargeRate = Constants.DefaultManaPointRechargeRatePerTick;
             game.TeamState[(int)Team.Enemy]._currentManaPoints = 0;
         }
 
@@ -451,11 +451,11 @@ namespace Simulation
             InitializeConstants(s);
 
             s.TeamState[(int)Team.Player] = new TeamState();
-            s.TeamState[(int)Team.Player]._manaRechargeRate = 5000;
+            s.TeamState[(int)Team.Player]._manaRechargeRate = Constants.DefaultManaPointRechargeRatePerTick;
             s.TeamState[(int)Team.Player]._currentManaPoints = 0;
 
             s.TeamState[(int)Team.Enemy] = new TeamState();
-            s.TeamState[(int)Team.Enemy]._manaRechargeRate = 5000;
+            s.TeamState[(int)Team.Enemy]._manaRechargeRate = Constants.DefaultManaPointRechargeRatePerTick;
             s.TeamState[(int)Team.Enemy]._currentManaPoints = 0;
 
             s.ActiveEntityState[(int)Team.Player] = new EntityState[2];

@@ -101,7 +101,7 @@ namespace Simulation
 			{
 				//Amount used for skill cost is in actual mana
 				//Not millions of points
-				int pointsToConsume = amount * 1000000;
+				int pointsToConsume = amount * Constants.ManaPointPerManaSegment;
 				
 				if (pointsToConsume <= teamState._currentManaPoints)
 				{
@@ -414,7 +414,7 @@ namespace Simulation
 			int destGrit = CombatHelpers.GetModifiedStat(destEntity, Stat.GRI);
 			// Resistance is grit minus tactics, with a floor of 15 percent. For example, grit 40
 			// and tactics 10 give 30. When tactics is at or above grit, the chance is 15.
-			int resistChance = System.Math.Max(15, destGrit - sourceTactics);
+			int resistChance = System.Math.Max(Constants.MinimumResistanceChance, destGrit - sourceTactics);
 			retval = CombatHelpers.DoPercentCheck(state, resistChance);
 			return retval;
 		}
