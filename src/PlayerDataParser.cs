@@ -24,34 +24,34 @@ public class PlayerDataParser
 		PlayerData_Account accountData = GameData.Player.GetAccountData();
 		if (dataObject.HasField("playerId"))
 		{
-			string stringVal = string.Empty;
-			JSONParserHelper.TryParseField(dataObject, "playerId", ref stringVal, ref hasError, ref errorMessage);
+			string playerId = string.Empty;
+			JSONParserHelper.TryParseField(dataObject, "playerId", ref playerId, ref hasError, ref errorMessage);
 			if (!hasError)
 			{
-				accountData.UID = stringVal;
+				accountData.UID = playerId;
 			}
 		}
 		if (dataObject.HasField("displayName"))
 		{
-			string stringVal2 = string.Empty;
-			JSONParserHelper.TryParseField(dataObject, "displayName", ref stringVal2, ref hasError, ref errorMessage);
+			string displayName = string.Empty;
+			JSONParserHelper.TryParseField(dataObject, "displayName", ref displayName, ref hasError, ref errorMessage);
 			if (!hasError)
 			{
-				accountData.DisplayName = stringVal2;
+				accountData.DisplayName = displayName;
 			}
 		}
 		if (dataObject.HasField("lastLoginTimestamp"))
 		{
-			string stringVal3 = string.Empty;
-			JSONParserHelper.TryParseField(dataObject, "lastLoginTimestamp", ref stringVal3, ref hasError, ref errorMessage);
+			string lastLoginTimestampText = string.Empty;
+			JSONParserHelper.TryParseField(dataObject, "lastLoginTimestamp", ref lastLoginTimestampText, ref hasError, ref errorMessage);
 			if (!hasError)
 			{
-				long result = 0L;
+				long lastLoginTimestamp = 0L;
 				// The timestamp arrives as a string and is converted here; on failure the previous
 				// value is kept.
-				if (long.TryParse(stringVal3, out result))
+				if (long.TryParse(lastLoginTimestampText, out lastLoginTimestamp))
 				{
-					accountData.LastLoginTimestamp = result;
+					accountData.LastLoginTimestamp = lastLoginTimestamp;
 				}
 				else
 				{
@@ -61,14 +61,14 @@ public class PlayerDataParser
 		}
 		if (dataObject.HasField("resources"))
 		{
-			JSONObject field = dataObject.GetField("resources");
+			JSONObject resourcesField = dataObject.GetField("resources");
 			// Resource is flagged once the array is seen, even if it was empty.
-			if (field.IsArray && !field.IsNull)
+			if (resourcesField.IsArray && !resourcesField.IsNull)
 			{
-				foreach (JSONObject item in field.list)
+				foreach (JSONObject resourceJson in resourcesField.list)
 				{
 					PlayerData_Resource pData = new PlayerData_Resource();
-					PlayerDataParser_Resource.ParseResource(item, pData);
+					PlayerDataParser_Resource.ParseResource(resourceJson, pData);
 					GameData.Player.AddResource(pData.Key, pData);
 				}
 				playerDataTypeFlags |= PlayerData.DataTypeFlag.Resource;
@@ -76,27 +76,27 @@ public class PlayerDataParser
 		}
 		if (dataObject.HasField("entities"))
 		{
-			JSONObject field2 = dataObject.GetField("entities");
-			if (field2.IsArray && !field2.IsNull)
+			JSONObject entitiesField = dataObject.GetField("entities");
+			if (entitiesField.IsArray && !entitiesField.IsNull)
 			{
-				foreach (JSONObject item2 in field2.list)
+				foreach (JSONObject entityJson in entitiesField.list)
 				{
-					string value = null;
-					if (JSONParserHelper.TryParseField(item2, "id", ref value))
+					string entityId = null;
+					if (JSONParserHelper.TryParseField(entityJson, "id", ref entityId))
 					{
-						PlayerData_Entity playerData_Entity = GameData.Player.GetEntityData(value);
+						PlayerData_Entity playerData_Entity = GameData.Player.GetEntityData(entityId);
 						// Unknown ids get a new record; known ones are updated in place.
 						if (playerData_Entity == null)
 						{
 							playerData_Entity = new PlayerData_Entity();
-							GameData.Player.AddEntity(value, playerData_Entity);
+							GameData.Player.AddEntity(entityId, playerData_Entity);
 						}
-						PlayerDataParser_Entity.ParseEntity(item2, playerData_Entity);
+						PlayerDataParser_Entity.ParseEntity(entityJson, playerData_Entity);
 						// Consumed entities are parsed first and then dropped from the player's
 						// set.
 						if (playerData_Entity.Consumed)
 						{
-							GameData.Player.RemoveEntity(value);
+							GameData.Player.RemoveEntity(entityId);
 						}
 					}
 				}
@@ -105,38 +105,38 @@ public class PlayerDataParser
 		}
 		// Key of the level in progress when the server sends it as a plain string; matched against
 		// levelProgression below.
-		string value2 = string.Empty;
+		string levelInProgressKey = string.Empty;
 		if (dataObject.HasField("levelInProgress"))
 		{
-			JSONObject field3 = dataObject.GetField("levelInProgress");
-			if (!field3.IsNull)
+			JSONObject levelInProgressField = dataObject.GetField("levelInProgress");
+			if (!levelInProgressField.IsNull)
 			{
-				if (field3.IsString)
+				if (levelInProgressField.IsString)
 				{
-					value2 = field3.str;
+					levelInProgressKey = levelInProgressField.str;
 				}
 				// An object here is parsed straight into the current level progress.
-				if (field3.IsObject)
+				if (levelInProgressField.IsObject)
 				{
-					PlayerDataParser_LevelProgress.ParseProgress(field3, GameData.Player.CurrentLevelProgress);
+					PlayerDataParser_LevelProgress.ParseProgress(levelInProgressField, GameData.Player.CurrentLevelProgress);
 				}
 			}
 		}
 		if (dataObject.HasField("levelProgression"))
 		{
-			JSONObject field4 = dataObject.GetField("levelProgression");
-			if (field4.IsArray && !field4.IsNull)
+			JSONObject levelProgressionField = dataObject.GetField("levelProgression");
+			if (levelProgressionField.IsArray && !levelProgressionField.IsNull)
 			{
-				foreach (JSONObject item3 in field4.list)
+				foreach (JSONObject levelProgressJson in levelProgressionField.list)
 				{
 					PlayerData_LevelProgress playerData_LevelProgress = new PlayerData_LevelProgress();
-					PlayerDataParser_LevelProgress.ParseProgress(item3, playerData_LevelProgress);
+					PlayerDataParser_LevelProgress.ParseProgress(levelProgressJson, playerData_LevelProgress);
 					GameData.Player.AddLevelProgress(playerData_LevelProgress);
 					// Must run after levelInProgress is read, since the match uses its key; a
 					// matching entry also fills the current progress.
-					if (playerData_LevelProgress.Key.Equals(value2))
+					if (playerData_LevelProgress.Key.Equals(levelInProgressKey))
 					{
-						PlayerDataParser_LevelProgress.ParseProgress(item3, GameData.Player.CurrentLevelProgress);
+						PlayerDataParser_LevelProgress.ParseProgress(levelProgressJson, GameData.Player.CurrentLevelProgress);
 					}
 				}
 				playerDataTypeFlags |= PlayerData.DataTypeFlag.ProgressLevel;
@@ -144,13 +144,13 @@ public class PlayerDataParser
 		}
 		if (dataObject.HasField("worldProgression"))
 		{
-			JSONObject field5 = dataObject.GetField("worldProgression");
-			if (field5.IsArray && !field5.IsNull)
+			JSONObject worldProgressionField = dataObject.GetField("worldProgression");
+			if (worldProgressionField.IsArray && !worldProgressionField.IsNull)
 			{
-				foreach (JSONObject item4 in field5.list)
+				foreach (JSONObject worldProgressJson in worldProgressionField.list)
 				{
 					PlayerData_WorldProgress playerData_WorldProgress = new PlayerData_WorldProgress();
-					PlayerDataParser_WorldProgress.ParseProgress(item4, playerData_WorldProgress);
+					PlayerDataParser_WorldProgress.ParseProgress(worldProgressJson, playerData_WorldProgress);
 					GameData.Player.AddWorldProgress(playerData_WorldProgress);
 				}
 				playerDataTypeFlags |= PlayerData.DataTypeFlag.ProgressWorld;
@@ -158,26 +158,26 @@ public class PlayerDataParser
 		}
 		if (dataObject.HasField("tutorialProgression"))
 		{
-			JSONObject field6 = dataObject.GetField("tutorialProgression");
-			if (field6.IsArray && !field6.IsNull)
+			JSONObject tutorialProgressionField = dataObject.GetField("tutorialProgression");
+			if (tutorialProgressionField.IsArray && !tutorialProgressionField.IsNull)
 			{
-				foreach (JSONObject item5 in field6.list)
+				foreach (JSONObject tutorialProgressJson in tutorialProgressionField.list)
 				{
-					string stringVal4 = string.Empty;
+					string tutorialKey = string.Empty;
 					// Shares hasError with the fields above, so an earlier failure is not cleared
 					// here.
-					JSONParserHelper.TryParseField(item5, "Key", ref stringVal4, ref hasError, ref errorMessage);
-					PlayerData_TutorialProgress playerData_TutorialProgress = GameData.Player.GetTutorialProgress(stringVal4);
+					JSONParserHelper.TryParseField(tutorialProgressJson, "Key", ref tutorialKey, ref hasError, ref errorMessage);
+					PlayerData_TutorialProgress playerData_TutorialProgress = GameData.Player.GetTutorialProgress(tutorialKey);
 					if (playerData_TutorialProgress == null)
 					{
 						playerData_TutorialProgress = new PlayerData_TutorialProgress();
-						playerData_TutorialProgress.Key = stringVal4;
+						playerData_TutorialProgress.Key = tutorialKey;
 						GameData.Player.AddTutorialProgress(playerData_TutorialProgress);
 					}
 					// Always true after the block above.
 					if (playerData_TutorialProgress != null)
 					{
-						JSONParserHelper.TryParseField(item5, "Step", ref playerData_TutorialProgress._value, ref hasError, ref errorMessage);
+						JSONParserHelper.TryParseField(tutorialProgressJson, "Step", ref playerData_TutorialProgress._value, ref hasError, ref errorMessage);
 					}
 				}
 				playerDataTypeFlags |= PlayerData.DataTypeFlag.Tutorial;
@@ -185,13 +185,13 @@ public class PlayerDataParser
 		}
 		if (dataObject.HasField("campaignProgression"))
 		{
-			JSONObject field7 = dataObject.GetField("campaignProgression");
-			if (field7.IsArray && !field7.IsNull)
+			JSONObject campaignProgressionField = dataObject.GetField("campaignProgression");
+			if (campaignProgressionField.IsArray && !campaignProgressionField.IsNull)
 			{
-				foreach (JSONObject item6 in field7.list)
+				foreach (JSONObject campaignProgressJson in campaignProgressionField.list)
 				{
 					PlayerData_CampaignProgress pData = new PlayerData_CampaignProgress();
-					PlayerDataParser_CampaignProgress.ParseProgress(item6, pData);
+					PlayerDataParser_CampaignProgress.ParseProgress(campaignProgressJson, pData);
 					GameData.Player.AddCampaignProgress(pData);
 				}
 				playerDataTypeFlags |= PlayerData.DataTypeFlag.ProgressCampaign;
@@ -199,13 +199,13 @@ public class PlayerDataParser
 		}
 		if (dataObject.HasField("scrolls"))
 		{
-			JSONObject field8 = dataObject.GetField("scrolls");
-			if (field8.IsArray && !field8.IsNull)
+			JSONObject scrollsField = dataObject.GetField("scrolls");
+			if (scrollsField.IsArray && !scrollsField.IsNull)
 			{
-				foreach (JSONObject item7 in field8.list)
+				foreach (JSONObject scrollJson in scrollsField.list)
 				{
 					PlayerData_Scroll pData = new PlayerData_Scroll();
-					PlayerDataParser_Scroll.ParseScroll(item7, pData);
+					PlayerDataParser_Scroll.ParseScroll(scrollJson, pData);
 					GameData.Player.AddScroll(pData.Id, pData);
 				}
 				playerDataTypeFlags |= PlayerData.DataTypeFlag.Scroll;
@@ -215,27 +215,27 @@ public class PlayerDataParser
 		{
 			// A present field always resets the setup, even if the value is not an array.
 			GameData.Player.LastLevelSetup = new string[0];
-			JSONObject field9 = dataObject.GetField("lastLevelSetup");
-			if (field9.IsArray && !field9.IsNull)
+			JSONObject lastLevelSetupField = dataObject.GetField("lastLevelSetup");
+			if (lastLevelSetupField.IsArray && !lastLevelSetupField.IsNull)
 			{
 				// Sized by entry count, so each index must fall in 0..count-1; e.g. 3 entries need
 				// indices 0, 1 and 2.
-				GameData.Player.LastLevelSetup = new string[field9.Count];
-				foreach (JSONObject item8 in field9.list)
+				GameData.Player.LastLevelSetup = new string[lastLevelSetupField.Count];
+				foreach (JSONObject setupEntryJson in lastLevelSetupField.list)
 				{
-					string errorMessage2 = string.Empty;
-					bool hasError2 = false;
-					int stringVal5 = -1;
-					string stringVal6 = string.Empty;
-					JSONParserHelper.TryParseField(item8, "index", ref stringVal5, ref hasError2, ref errorMessage2);
-					JSONParserHelper.TryParseField(item8, "id", ref stringVal6, ref hasError2, ref errorMessage2);
+					string setupErrorMessage = string.Empty;
+					bool setupHasError = false;
+					int setupIndex = -1;
+					string setupEntityId = string.Empty;
+					JSONParserHelper.TryParseField(setupEntryJson, "index", ref setupIndex, ref setupHasError, ref setupErrorMessage);
+					JSONParserHelper.TryParseField(setupEntryJson, "id", ref setupEntityId, ref setupHasError, ref setupErrorMessage);
 					// One bad entry discards the whole setup rather than leaving it partly filled.
-					if (!hasError2)
+					if (!setupHasError)
 					{
-						GameData.Player.LastLevelSetup[stringVal5] = stringVal6;
+						GameData.Player.LastLevelSetup[setupIndex] = setupEntityId;
 						continue;
 					}
-					Debug.LogError(string.Format("Failed to parse last level setup: {0}", errorMessage2));
+					Debug.LogError(string.Format("Failed to parse last level setup: {0}", setupErrorMessage));
 					GameData.Player.LastLevelSetup = new string[0];
 					break;
 				}
@@ -245,34 +245,34 @@ public class PlayerDataParser
 		{
 			// A present field clears previous deployments before reading new ones.
 			GameData.Player.LastLevelDeployments.Clear();
-			JSONObject field10 = dataObject.GetField("lastLevelDeployment");
-			if (field10.IsArray && !field10.IsNull)
+			JSONObject lastLevelDeploymentField = dataObject.GetField("lastLevelDeployment");
+			if (lastLevelDeploymentField.IsArray && !lastLevelDeploymentField.IsNull)
 			{
-				foreach (JSONObject item9 in field10.list)
+				foreach (JSONObject deploymentJson in lastLevelDeploymentField.list)
 				{
-					string errorMessage3 = string.Empty;
-					bool hasError3 = false;
-					int num = -1;
-					string text = string.Empty;
-					int stringVal7 = -1;
-					int stringVal8 = -1;
-					JSONParserHelper.TryParseField(item9, "x", ref stringVal7, ref hasError3, ref errorMessage3);
-					JSONParserHelper.TryParseField(item9, "z", ref stringVal8, ref hasError3, ref errorMessage3);
-					JSONParserHelper.TryParseField(item9, "index", ref num, ref hasError3, ref errorMessage3);
-					JSONParserHelper.TryParseField(item9, "id", ref text, ref hasError3, ref errorMessage3);
-					if (!hasError3)
+					string deploymentErrorMessage = string.Empty;
+					bool deploymentHasError = false;
+					int deploymentIndex = -1;
+					string deploymentId = string.Empty;
+					int posX = -1;
+					int posZ = -1;
+					JSONParserHelper.TryParseField(deploymentJson, "x", ref posX, ref deploymentHasError, ref deploymentErrorMessage);
+					JSONParserHelper.TryParseField(deploymentJson, "z", ref posZ, ref deploymentHasError, ref deploymentErrorMessage);
+					JSONParserHelper.TryParseField(deploymentJson, "index", ref deploymentIndex, ref deploymentHasError, ref deploymentErrorMessage);
+					JSONParserHelper.TryParseField(deploymentJson, "id", ref deploymentId, ref deploymentHasError, ref deploymentErrorMessage);
+					if (!deploymentHasError)
 					{
-						LevelProgressDeploymentData item = new LevelProgressDeploymentData
+						LevelProgressDeploymentData deployment = new LevelProgressDeploymentData
 						{
-							index = num,
-							id = text,
-							x = stringVal7,
-							z = stringVal8
+							index = deploymentIndex,
+							id = deploymentId,
+							x = posX,
+							z = posZ
 						};
-						GameData.Player.LastLevelDeployments.Add(item);
+						GameData.Player.LastLevelDeployments.Add(deployment);
 						continue;
 					}
-					Debug.LogError(string.Format("Failed to parse last level setup: {0}", errorMessage3));
+					Debug.LogError(string.Format("Failed to parse last level setup: {0}", deploymentErrorMessage));
 					// On a bad entry all deployments are discarded, including the ones already
 					// added.
 					GameData.Player.LastLevelDeployments.Clear();
@@ -283,23 +283,23 @@ public class PlayerDataParser
 		if (dataObject.HasField("uiTestFlags"))
 		{
 			JSONObject flagList = dataObject.GetField("uiTestFlags");
-			string[] array = PlayerDataParser_UIFlags.ParseFlags(flagList);
+			string[] uiTestFlags = PlayerDataParser_UIFlags.ParseFlags(flagList);
 			// Null means the flags could not be read, and the previous flags are kept.
-			if (array != null)
+			if (uiTestFlags != null)
 			{
-				GameData.Player.UITestFlags = array;
+				GameData.Player.UITestFlags = uiTestFlags;
 			}
 		}
 		if (dataObject.HasField("localizationOverrides"))
 		{
 			// Replaced rather than merged, so overrides missing from this payload are dropped.
 			GameData.Player.LocalizationOverrides = new PlayerData_LocalizationOverrides();
-			JSONObject field11 = dataObject.GetField("localizationOverrides");
-			if (field11.IsArray && !field11.IsNull)
+			JSONObject localizationOverridesField = dataObject.GetField("localizationOverrides");
+			if (localizationOverridesField.IsArray && !localizationOverridesField.IsNull)
 			{
-				foreach (JSONObject item10 in field11.list)
+				foreach (JSONObject localizationOverrideJson in localizationOverridesField.list)
 				{
-					PlayerDataParser_LocalizationOverride.ParseEntry(item10, GameData.Player.LocalizationOverrides);
+					PlayerDataParser_LocalizationOverride.ParseEntry(localizationOverrideJson, GameData.Player.LocalizationOverrides);
 				}
 			}
 		}
@@ -310,9 +310,9 @@ public class PlayerDataParser
 			Dictionary<int, string> pairs = new Dictionary<int, string>();
 			if (GameData.Player.LocalizationOverrides.TryGetOverrides(GameData.Language.LanguageName, out pairs))
 			{
-				foreach (KeyValuePair<int, string> item11 in pairs)
+				foreach (KeyValuePair<int, string> overridePair in pairs)
 				{
-					GameData.Language.OverrideText(item11.Key, item11.Value);
+					GameData.Language.OverrideText(overridePair.Key, overridePair.Value);
 				}
 			}
 		}

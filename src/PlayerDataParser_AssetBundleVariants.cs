@@ -15,11 +15,11 @@ public class PlayerDataParser_AssetBundleVariants
 		}
 		for (int i = 0; i < variantList.list.Count; i++)
 		{
-			JSONObject jSONObject = variantList.list[i];
+			JSONObject variantJson = variantList.list[i];
 			// Entries missing bundle or variant are skipped silently.
-			if (jSONObject.HasField("bundle") && jSONObject.HasField("variant"))
+			if (variantJson.HasField("bundle") && variantJson.HasField("variant"))
 			{
-				player.AddAssetBundleVariant(jSONObject.GetField("bundle").str, jSONObject.GetField("variant").str);
+				player.AddAssetBundleVariant(variantJson.GetField("bundle").str, variantJson.GetField("variant").str);
 			}
 		}
 	}

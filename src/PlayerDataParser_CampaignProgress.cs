@@ -11,17 +11,17 @@ public class PlayerDataParser_CampaignProgress
 		string errorMessage = string.Empty;
 		bool hasError = false;
 		// Used when key is absent; a value that fails to parse sets the error instead.
-		string stringVal2 = "NONE";
-		bool stringVal3 = false;
-		string stringVal4 = string.Empty;
-		JSONParserHelper.TryParseField(entityObject, "key", ref stringVal2, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(entityObject, "unlocked", ref stringVal3, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(entityObject, "lastStartedWorld", ref stringVal4, ref hasError, ref errorMessage);
+		string key = "NONE";
+		bool unlocked = false;
+		string lastStartedWorld = string.Empty;
+		JSONParserHelper.TryParseField(entityObject, "key", ref key, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(entityObject, "unlocked", ref unlocked, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(entityObject, "lastStartedWorld", ref lastStartedWorld, ref hasError, ref errorMessage);
 		if (!hasError)
 		{
-			progressData.Key = stringVal2;
-			progressData.Unlocked = stringVal3;
-			progressData.LastStartedWorld = stringVal4;
+			progressData.Key = key;
+			progressData.Unlocked = unlocked;
+			progressData.LastStartedWorld = lastStartedWorld;
 		}
 		else
 		{

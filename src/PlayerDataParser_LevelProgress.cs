@@ -11,9 +11,9 @@ public class PlayerDataParser_LevelProgress
 	{
 		string errorMessage = string.Empty;
 		bool hasError = false;
-		string stringVal = string.Empty;
-		JSONParserHelper.TryParseField(progressObject, "levelInProgress", ref stringVal, ref hasError, ref errorMessage);
-		PlayerData_LevelProgress levelProgressData = GameData.Player.GetLevelProgressData(stringVal);
+		string levelInProgressKey = string.Empty;
+		JSONParserHelper.TryParseField(progressObject, "levelInProgress", ref levelInProgressKey, ref hasError, ref errorMessage);
+		PlayerData_LevelProgress levelProgressData = GameData.Player.GetLevelProgressData(levelInProgressKey);
 		if (levelProgressData != null)
 		{
 			progressData = levelProgressData;
@@ -33,91 +33,91 @@ public class PlayerDataParser_LevelProgress
 	{
 		string errorMessage = string.Empty;
 		bool hasError = false;
-		string stringVal = "NONE";
-		int stringVal2 = 0;
-		bool stringVal3 = false;
-		JSONParserHelper.TryParseField(progressObject, "key", ref stringVal, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(progressObject, "state", ref stringVal2, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(progressObject, "won", ref stringVal3, ref hasError, ref errorMessage);
+		string key = "NONE";
+		int state = 0;
+		bool won = false;
+		JSONParserHelper.TryParseField(progressObject, "key", ref key, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(progressObject, "state", ref state, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(progressObject, "won", ref won, ref hasError, ref errorMessage);
 		if (progressObject.HasField("lastDeploymentPositions"))
 		{
-			JSONObject field = progressObject.GetField("lastDeploymentPositions");
-			if (!field.IsNull && field.IsArray)
+			JSONObject lastDeploymentPositionsField = progressObject.GetField("lastDeploymentPositions");
+			if (!lastDeploymentPositionsField.IsNull && lastDeploymentPositionsField.IsArray)
 			{
-				int count = field.list.Count;
+				int count = lastDeploymentPositionsField.list.Count;
 				// Sized by entry count and filled by each entry's own index, so indices must cover
 				// 0..count-1.
 				progressData.LastDeployments = new LevelProgressDeploymentData[count];
-				for (int i = 0; i < field.list.Count; i++)
+				for (int i = 0; i < lastDeploymentPositionsField.list.Count; i++)
 				{
-					int stringVal4 = -1;
-					string stringVal5 = string.Empty;
-					int stringVal6 = -1;
-					int stringVal7 = -1;
-					JSONObject jSONObject = field.list[i];
-					JSONParserHelper.TryParseField(jSONObject, "index", ref stringVal4, ref hasError, ref errorMessage);
-					JSONParserHelper.TryParseField(jSONObject, "id", ref stringVal5, ref hasError, ref errorMessage);
-					JSONParserHelper.TryParseField(jSONObject, "x", ref stringVal6, ref hasError, ref errorMessage);
-					JSONParserHelper.TryParseField(jSONObject, "z", ref stringVal7, ref hasError, ref errorMessage);
+					int deploymentIndex = -1;
+					string deploymentId = string.Empty;
+					int posX = -1;
+					int posZ = -1;
+					JSONObject deploymentJson = lastDeploymentPositionsField.list[i];
+					JSONParserHelper.TryParseField(deploymentJson, "index", ref deploymentIndex, ref hasError, ref errorMessage);
+					JSONParserHelper.TryParseField(deploymentJson, "id", ref deploymentId, ref hasError, ref errorMessage);
+					JSONParserHelper.TryParseField(deploymentJson, "x", ref posX, ref hasError, ref errorMessage);
+					JSONParserHelper.TryParseField(deploymentJson, "z", ref posZ, ref hasError, ref errorMessage);
 					LevelProgressDeploymentData levelProgressDeploymentData = new LevelProgressDeploymentData();
-					levelProgressDeploymentData.id = stringVal5;
-					levelProgressDeploymentData.index = stringVal4;
-					levelProgressDeploymentData.x = stringVal6;
-					levelProgressDeploymentData.z = stringVal7;
+					levelProgressDeploymentData.id = deploymentId;
+					levelProgressDeploymentData.index = deploymentIndex;
+					levelProgressDeploymentData.x = posX;
+					levelProgressDeploymentData.z = posZ;
 					// Index -1 from a missing field, or one at or past the count, throws here.
-					progressData.LastDeployments[stringVal4] = levelProgressDeploymentData;
+					progressData.LastDeployments[deploymentIndex] = levelProgressDeploymentData;
 				}
 			}
 		}
 		if (progressObject.HasField("lastEntities"))
 		{
-			JSONObject field2 = progressObject.GetField("lastEntities");
-			if (!field2.IsNull && field2.IsArray)
+			JSONObject lastEntitiesField = progressObject.GetField("lastEntities");
+			if (!lastEntitiesField.IsNull && lastEntitiesField.IsArray)
 			{
-				int count2 = field2.list.Count;
+				int entityCount = lastEntitiesField.list.Count;
 				// Same rule as deployments: each index must fall within the entry count.
-				progressData.LastEntities = new string[count2];
-				for (int j = 0; j < field2.list.Count; j++)
+				progressData.LastEntities = new string[entityCount];
+				for (int j = 0; j < lastEntitiesField.list.Count; j++)
 				{
-					int stringVal8 = -1;
-					string stringVal9 = string.Empty;
-					JSONObject jSONObject2 = field2.list[j];
-					JSONParserHelper.TryParseField(jSONObject2, "index", ref stringVal8, ref hasError, ref errorMessage);
-					JSONParserHelper.TryParseField(jSONObject2, "id", ref stringVal9, ref hasError, ref errorMessage);
-					progressData.LastEntities[stringVal8] = stringVal9;
+					int entityIndex = -1;
+					string entityId = string.Empty;
+					JSONObject entityJson = lastEntitiesField.list[j];
+					JSONParserHelper.TryParseField(entityJson, "index", ref entityIndex, ref hasError, ref errorMessage);
+					JSONParserHelper.TryParseField(entityJson, "id", ref entityId, ref hasError, ref errorMessage);
+					progressData.LastEntities[entityIndex] = entityId;
 				}
 			}
 		}
 		if (progressObject.HasField("drops"))
 		{
-			JSONObject field3 = progressObject.GetField("drops");
-			if (!field3.IsNull && field3.IsArray)
+			JSONObject dropsField = progressObject.GetField("drops");
+			if (!dropsField.IsNull && dropsField.IsArray)
 			{
-				foreach (JSONObject item in field3.list)
+				foreach (JSONObject dropJson in dropsField.list)
 				{
 					LootDrop lootDrop = new LootDrop();
 					// Unknown or missing type keeps the enum default.
-					if (item.HasField("type"))
+					if (dropJson.HasField("type"))
 					{
-						string text = item.GetField("type").str;
-						if (text == "RESOURCE")
+						string dropType = dropJson.GetField("type").str;
+						if (dropType == "RESOURCE")
 						{
 							lootDrop.DropType = LootDropType.RESOURCE;
 						}
-						else if (text == "SCROLL")
+						else if (dropType == "SCROLL")
 						{
 							lootDrop.DropType = LootDropType.SCROLL;
 						}
-						else if (text == "ENTITY")
+						else if (dropType == "ENTITY")
 						{
 							lootDrop.DropType = LootDropType.ENTITY;
 						}
 					}
 					// Id and resourceKey each apply to a different drop type; absent ones stay
 					// null.
-					JSONParserHelper.TryParseField(item, "id", ref lootDrop.Id, ref hasError, ref errorMessage);
-					JSONParserHelper.TryParseField(item, "resourceKey", ref lootDrop.Key, ref hasError, ref errorMessage);
-					JSONParserHelper.TryParseField(item, "amount", ref lootDrop.Amount, ref hasError, ref errorMessage);
+					JSONParserHelper.TryParseField(dropJson, "id", ref lootDrop.Id, ref hasError, ref errorMessage);
+					JSONParserHelper.TryParseField(dropJson, "resourceKey", ref lootDrop.Key, ref hasError, ref errorMessage);
+					JSONParserHelper.TryParseField(dropJson, "amount", ref lootDrop.Amount, ref hasError, ref errorMessage);
 					// Drops are appended, so parsing the same object twice into one record
 					// duplicates them.
 					progressData.AddDrop(lootDrop);
@@ -126,10 +126,10 @@ public class PlayerDataParser_LevelProgress
 		}
 		if (!hasError)
 		{
-			progressData.Key = stringVal;
+			progressData.Key = key;
 			// The state arrives as an integer and is cast straight to the enum.
-			progressData.ProgressState = (LevelProgressState)stringVal2;
-			progressData.Won = stringVal3;
+			progressData.ProgressState = (LevelProgressState)state;
+			progressData.Won = won;
 		}
 		else
 		{

@@ -10,15 +10,15 @@ public class PlayerDataParser_LocalizationOverride
 	{
 		string errorMessage = string.Empty;
 		bool hasError = false;
-		string stringVal = string.Empty;
-		int stringVal2 = 0;
-		string stringVal3 = string.Empty;
-		JSONParserHelper.TryParseField(entityObject, "language", ref stringVal, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(entityObject, "id", ref stringVal2, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(entityObject, "text", ref stringVal3, ref hasError, ref errorMessage);
+		string language = string.Empty;
+		int textId = 0;
+		string overrideText = string.Empty;
+		JSONParserHelper.TryParseField(entityObject, "language", ref language, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(entityObject, "id", ref textId, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(entityObject, "text", ref overrideText, ref hasError, ref errorMessage);
 		if (!hasError)
 		{
-			overrideData.AddOverride(stringVal, stringVal2, stringVal3);
+			overrideData.AddOverride(language, textId, overrideText);
 		}
 		else
 		{

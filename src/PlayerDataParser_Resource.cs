@@ -10,30 +10,30 @@ public class PlayerDataParser_Resource
 	{
 		string errorMessage = string.Empty;
 		bool hasError = false;
-		string stringVal2 = "NONE";
-		int stringVal3 = 0;
-		long stringVal4 = 0L;
-		JSONParserHelper.TryParseField(entityObject, "key", ref stringVal2, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(entityObject, "amount", ref stringVal3, ref hasError, ref errorMessage);
-		bool flag = false;
-		string value = string.Empty;
+		string key = "NONE";
+		int amount = 0;
+		long lastRegen = 0L;
+		JSONParserHelper.TryParseField(entityObject, "key", ref key, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(entityObject, "amount", ref amount, ref hasError, ref errorMessage);
+		bool lastRegenFromString = false;
+		string lastRegenString = string.Empty;
 		// A string form is tried first so large timestamps are not lost; this try does not set the
 		// error.
-		if (JSONParserHelper.TryParseField(entityObject, "lastRegenString", ref value) && long.TryParse(value, out stringVal4))
+		if (JSONParserHelper.TryParseField(entityObject, "lastRegenString", ref lastRegenString) && long.TryParse(lastRegenString, out lastRegen))
 		{
-			flag = true;
+			lastRegenFromString = true;
 		}
 		// The numeric field is a fallback used only when the string form is missing or not a
 		// number.
-		if (!flag)
+		if (!lastRegenFromString)
 		{
-			JSONParserHelper.TryParseField(entityObject, "lastRegen", ref stringVal4, ref hasError, ref errorMessage);
+			JSONParserHelper.TryParseField(entityObject, "lastRegen", ref lastRegen, ref hasError, ref errorMessage);
 		}
 		if (!hasError)
 		{
-			resourceData.Key = stringVal2;
-			resourceData.Amount = stringVal3;
-			resourceData.LastRegen = stringVal4;
+			resourceData.Key = key;
+			resourceData.Amount = amount;
+			resourceData.LastRegen = lastRegen;
 		}
 		else
 		{

@@ -10,25 +10,25 @@ public class PlayerDataParser_Scroll
 	{
 		string errorMessage = string.Empty;
 		bool hasError = false;
-		string stringVal = string.Empty;
-		string stringVal2 = "NONE";
-		int stringVal3 = 0;
-		string stringVal4 = string.Empty;
-		JSONParserHelper.TryParseField(scrollObject, "id", ref stringVal, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(scrollObject, "key", ref stringVal2, ref hasError, ref errorMessage);
-		JSONParserHelper.TryParseField(scrollObject, "used", ref stringVal3, ref hasError, ref errorMessage);
+		string id = string.Empty;
+		string key = "NONE";
+		int used = 0;
+		string summonedId = string.Empty;
+		JSONParserHelper.TryParseField(scrollObject, "id", ref id, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(scrollObject, "key", ref key, ref hasError, ref errorMessage);
+		JSONParserHelper.TryParseField(scrollObject, "used", ref used, ref hasError, ref errorMessage);
 		// A null summonedId is skipped so it does not count as an error, leaving an empty string.
 		if (scrollObject.HasField("summonedId") && !scrollObject.GetField("summonedId").IsNull)
 		{
-			JSONParserHelper.TryParseField(scrollObject, "summonedId", ref stringVal4, ref hasError, ref errorMessage);
+			JSONParserHelper.TryParseField(scrollObject, "summonedId", ref summonedId, ref hasError, ref errorMessage);
 		}
 		if (!hasError)
 		{
-			scrollData.Id = stringVal;
-			scrollData.Key = stringVal2;
-			scrollData.SummonedId = stringVal4;
+			scrollData.Id = id;
+			scrollData.Key = key;
+			scrollData.SummonedId = summonedId;
 			// Only 1 means used; any other value reads as unused.
-			scrollData.Used = stringVal3 == 1;
+			scrollData.Used = used == 1;
 		}
 		else
 		{

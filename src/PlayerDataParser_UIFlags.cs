@@ -17,12 +17,12 @@ public class PlayerDataParser_UIFlags
 		result = new string[flagList.list.Count];
 		for (int i = 0; i < flagList.list.Count; i++)
 		{
-			JSONObject jSONObject = flagList.list[i];
+			JSONObject flagJson = flagList.list[i];
 			// Non-string entries leave a null in their slot, keeping positions aligned with the
 			// server list.
-			if (jSONObject.IsString)
+			if (flagJson.IsString)
 			{
-				result[i] = jSONObject.str;
+				result[i] = flagJson.str;
 			}
 		}
 		return result;
