@@ -30,76 +30,76 @@ public class AIParameterVisualizationEntry : MonoBehaviour
 
         if (intention.potentialDamage > 0)
         {
-            // Each row shows the raw value and its weighted part of the score, cut to an int; for
-            // example, damage 40 with multiplier 1.5 shows 60.
-            AddRow("Damage", intention.potentialDamage, (int)(intention.potentialDamage * ClientState.Instance.Game.Ai.SkillDamageMulitplier));
+            // Each row shows the raw value and its weighted part of the score; for example, damage
+            // 40 with multiplier 70 shows 2800.
+            AddRow("Damage", intention.potentialDamage, intention.potentialDamage * ClientState.Instance.Game.Ai.SkillDamageMulitplier);
         }
 
         if (intention.potentialHealing > 0)
         {
-            AddRow("Healing", intention.potentialHealing, (int)(intention.potentialHealing * ClientState.Instance.Game.Ai.SkillHealingMultiplier));
+            AddRow("Healing", intention.potentialHealing, intention.potentialHealing * ClientState.Instance.Game.Ai.SkillHealingMultiplier);
         }
 
         if (intention.nbrPotentialKills > 0)
         {
-            AddRow("Kills", intention.nbrPotentialKills, (int)(intention.nbrPotentialKills * ClientState.Instance.Game.Ai.SkillKillPotentialMultiplier));
+            AddRow("Kills", intention.nbrPotentialKills, intention.nbrPotentialKills * ClientState.Instance.Game.Ai.SkillKillPotentialMultiplier);
         }
 
         if (intention.nbrEmergencySaves > 0)
         {
-            AddRow("Save", intention.nbrEmergencySaves, (int)(intention.nbrEmergencySaves * ClientState.Instance.Game.Ai.SkillEmergencyHealMultiplier));
+            AddRow("Save", intention.nbrEmergencySaves, intention.nbrEmergencySaves * ClientState.Instance.Game.Ai.SkillEmergencyHealMultiplier);
         }
 
         if (intention.beneficialEffectTurns > 0)
         {
-            AddRow("BuffTurns", intention.beneficialEffectTurns, (int)(intention.beneficialEffectTurns * ClientState.Instance.Game.Ai.SkillBuffTurnsMultiplier));
+            AddRow("BuffTurns", intention.beneficialEffectTurns, intention.beneficialEffectTurns * ClientState.Instance.Game.Ai.SkillBuffTurnsMultiplier);
         }
 
         if (intention.beneficialEffectApplications > 0)
         {
-            AddRow("BuffAppl", intention.beneficialEffectApplications, (int)(intention.beneficialEffectApplications * ClientState.Instance.Game.Ai.SkillBuffApplicationMultiplier));
+            AddRow("BuffAppl", intention.beneficialEffectApplications, intention.beneficialEffectApplications * ClientState.Instance.Game.Ai.SkillBuffApplicationMultiplier);
         }
 
         if (intention.detrementalEffectTurns > 0)
         {
-            AddRow("DebuffTurns", intention.detrementalEffectTurns, (int)(intention.detrementalEffectTurns * ClientState.Instance.Game.Ai.SkillDebuffTurnsMultiplier));
+            AddRow("DebuffTurns", intention.detrementalEffectTurns, intention.detrementalEffectTurns * ClientState.Instance.Game.Ai.SkillDebuffTurnsMultiplier);
         }
 
         if (intention.detrementalEffectApplications > 0)
         {
-            AddRow("DebuffAppl", intention.detrementalEffectApplications, (int)(intention.detrementalEffectApplications * ClientState.Instance.Game.Ai.SkillDebuffApplicationMultiplier));
+            AddRow("DebuffAppl", intention.detrementalEffectApplications, intention.detrementalEffectApplications * ClientState.Instance.Game.Ai.SkillDebuffApplicationMultiplier);
         }
 
         if (intention.stripTurns > 0)
         {
-            AddRow("Strip", intention.stripTurns, (int)(intention.stripTurns * ClientState.Instance.Game.Ai.SkillStripTurnsMultiplier));
+            AddRow("Strip", intention.stripTurns, intention.stripTurns * ClientState.Instance.Game.Ai.SkillStripTurnsMultiplier);
         }
 
         if (intention.cleanseTurns > 0)
         {
-            AddRow("Cleanse", intention.cleanseTurns, (int)(intention.cleanseTurns * ClientState.Instance.Game.Ai.SkillCleanseTurnsMultiplier));
+            AddRow("Cleanse", intention.cleanseTurns, intention.cleanseTurns * ClientState.Instance.Game.Ai.SkillCleanseTurnsMultiplier);
         }
 
         // Zone and tile counts can be negative, so they are shown whenever they are not zero,
         // unlike the values above.
         if (intention.zoneImprovementDamageCnt != 0)
         {
-            AddRow("ZoneDmg", intention.zoneImprovementDamageCnt, (int)(intention.zoneImprovementDamageCnt * ClientState.Instance.Game.Ai.MovementOffensivePositionalAdvantageMultiplier));
+            AddRow("ZoneDmg", intention.zoneImprovementDamageCnt, intention.zoneImprovementDamageCnt * ClientState.Instance.Game.Ai.MovementOffensivePositionalAdvantageMultiplier);
         }
 
         if (intention.zoneImprovementHealCnt != 0)
         {
-            AddRow("ZoneHeal", intention.zoneImprovementHealCnt, (int)(intention.zoneImprovementHealCnt * ClientState.Instance.Game.Ai.MovementDefensivePositionalAdvantageHealingMultiplier));
+            AddRow("ZoneHeal", intention.zoneImprovementHealCnt, intention.zoneImprovementHealCnt * ClientState.Instance.Game.Ai.MovementDefensivePositionalAdvantageHealingMultiplier);
         }
 
         if (intention.zoneImprovementBuffCnt != 0)
         {
-            AddRow("ZoneBuff", intention.zoneImprovementBuffCnt, (int)(intention.zoneImprovementBuffCnt * ClientState.Instance.Game.Ai.MovementDefensivePositionalAdvantageBuffMultiplier));
+            AddRow("ZoneBuff", intention.zoneImprovementBuffCnt, intention.zoneImprovementBuffCnt * ClientState.Instance.Game.Ai.MovementDefensivePositionalAdvantageBuffMultiplier);
         }
 
         if (intention.positionalAdvantageImprovementCnt != 0)
         {
-            AddRow("TileAdv", intention.positionalAdvantageImprovementCnt, (int)(intention.positionalAdvantageImprovementCnt * ClientState.Instance.Game.Ai.MovementEnemyPositionalAdvantageImprovementMultiplier));
+            AddRow("TileAdv", intention.positionalAdvantageImprovementCnt, intention.positionalAdvantageImprovementCnt * ClientState.Instance.Game.Ai.MovementEnemyPositionalAdvantageImprovementMultiplier);
         }
 	}
 

@@ -192,7 +192,7 @@ public class Healthbar : MonoBehaviour
             // With no max health the bar shows empty rather than dividing by zero.
             if (_maxHealth > 0)
             {
-                percent = (float)_visualHealth / (float)_maxHealth;
+                percent = _visualHealth / (float)_maxHealth;
             }
             Slider.value = percent;
         }

@@ -649,9 +649,9 @@ public class PlayerData
 
         if (pveEnergyResource != null && pveEnergyData != null )
         {
-            int maxToRegen = (int)pveEnergyData.BaseMaxAmount;
-            int regenAmount = (int)pveEnergyData.BaseRegenAmount;
-            int regenFrequency = (int)pveEnergyData.BaseRegenFrequency;
+            int maxToRegen = pveEnergyData.BaseMaxAmount;
+            int regenAmount = pveEnergyData.BaseRegenAmount;
+            int regenFrequency = pveEnergyData.BaseRegenFrequency;
 
             long viewerCurrentTimestamp = GetCurrentServerTime();
             long lastRegenTimestamp = pveEnergyResource.LastRegen;

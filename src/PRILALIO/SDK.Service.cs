@@ -35,11 +35,11 @@ namespace PRILALIO
                 T t = null;
                 if (context == null) {
                     string str = "Null value context given to {0} Service constructor";
-                    this.Log(string.Format(str, (object) this.ServiceName), SDK.LogLevel.L4_Fatal);
+                    this.Log(string.Format(str, this.ServiceName), SDK.LogLevel.L4_Fatal);
                 } else if (!(context is T)) {
                     string str = "Invalid type given to {0} Service constructor. Expected {1}, got {2}";
-                    this.Log(string.Format(str, (object) this.ServiceName, (object) typeof (T), 
-                        (object) context.GetType()), SDK.LogLevel.L4_Fatal);
+                    this.Log(string.Format(str, this.ServiceName, typeof (T), 
+                        context.GetType()), SDK.LogLevel.L4_Fatal);
                 } else {
                     // Wiring only happens for an InternalContext, so Log writes nowhere when some
                     // other type is passed.

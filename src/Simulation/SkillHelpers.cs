@@ -521,9 +521,9 @@ namespace Simulation
 						List<EntityState> allOfTeam = EntityHelpers.GetAllAliveEntitiesOfTeam(state, targetTeam);
 						if(allOfTeam.Count > 0)
 						{
-							// The cast to uint keeps the remainder non-negative, so the index
+							// NextInt is unsigned, so the remainder is non-negative and the index
 							// stays inside the list.
-							int index = (int)((uint)state.Random.NextInt() % allOfTeam.Count);
+							int index = (int)(state.Random.NextInt() % allOfTeam.Count);
 							EntityState target2 = allOfTeam[index];
 							if (target2 != null)
 							{
