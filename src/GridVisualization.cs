@@ -199,13 +199,13 @@ public class GridVisualization : MonoBehaviour
                 ( GridHelpers.GetTeamAreaMaxZ( gameState, Team.Player ) - GridHelpers.GetTeamAreaMinZ( gameState, Team.Player ) + 1);
         }
 
-        for ( HighlightType type1 = HighlightType.Offensive; type1 < HighlightType.Count; type1++ )
+        for ( HighlightType highlightType = HighlightType.Offensive; highlightType < HighlightType.Count; highlightType++ )
         {
             int nbr = _maxNbrSkillTargetTiles;
 
             GameObject prefab = null;
 
-            switch ( type1 )
+            switch ( highlightType )
             {
                 case HighlightType.Offensive:
                     prefab = OffensiveTargetPrefab;
@@ -222,7 +222,7 @@ public class GridVisualization : MonoBehaviour
                     break;
             }
 
-            _tileTargetCache[(int)type1] = new List<GameObject>();
+            _tileTargetCache[(int)highlightType] = new List<GameObject>();
 
             if ( prefab != null )
             {
@@ -234,7 +234,7 @@ public class GridVisualization : MonoBehaviour
 
                     if ( tile != null )
                     {
-                        _tileTargetCache[(int)type1].Add( tile );
+                        _tileTargetCache[(int)highlightType].Add( tile );
                         tile.SetActive(false);
                     }
                 }
@@ -434,15 +434,15 @@ public class GridVisualization : MonoBehaviour
         List<Pos2d> targetPositions = (List<Pos2d>)args[SkillTileTargetPositions];
         HighlightType skillType = (HighlightType)args[SkillTypeString];
 
-        for ( HighlightType type1 = HighlightType.Offensive; type1 < HighlightType.Count; type1++ )
+        for ( HighlightType highlightType = HighlightType.Offensive; highlightType < HighlightType.Count; highlightType++ )
         {
-            List<GameObject> targetTiles = _tileTargetCache[(int)type1];
+            List<GameObject> targetTiles = _tileTargetCache[(int)highlightType];
 
             // Every pool is walked so the tiles of other types, and surplus tiles of this type,
             // are hidden; positions beyond the pool size are not shown.
             for ( int i = 0; i < targetTiles.Count; ++i )
             {
-                if (i < targetPositions.Count && type1 == skillType)
+                if (i < targetPositions.Count && highlightType == skillType)
                 {
                     Vector3 worldPos;
                     Pos2d targetPos = targetPositions[i];
@@ -470,9 +470,9 @@ public class GridVisualization : MonoBehaviour
     // Remove all highlight from the skill targetting
     private void OnDisableAoESkillTiles( QueuedEventManager.QueuedEventType type, Dictionary<string, object> args )
     {
-        for ( HighlightType type1 = HighlightType.Offensive; type1 < HighlightType.Count; type1++ )
+        for ( HighlightType highlightType = HighlightType.Offensive; highlightType < HighlightType.Count; highlightType++ )
         {
-            List<GameObject> targetTiles = _tileTargetCache[(int)type1];
+            List<GameObject> targetTiles = _tileTargetCache[(int)highlightType];
 
             for ( int i = 0; i < targetTiles.Count; ++i )
             {

@@ -56,10 +56,10 @@ public class PlayerDataListener : MonoBehaviour
 			PlayerData.DataTypeFlag dataTypeFlag = (PlayerData.DataTypeFlag)value;
 			// Only the overlap is passed on, e.g. Resource|Entity changed with a Resource-only
 			// listener gives Resource.
-			PlayerData.DataTypeFlag dataTypeFlag2 = dataTypeFlag & _dataFlags;
-			if (dataTypeFlag2 != 0 && Callback != null)
+			PlayerData.DataTypeFlag matchingFlags = dataTypeFlag & _dataFlags;
+			if (matchingFlags != 0 && Callback != null)
 			{
-				Callback.Invoke(dataTypeFlag2);
+				Callback.Invoke(matchingFlags);
 			}
 		}
 	}

@@ -1065,7 +1065,7 @@ public class PowerUpScreen : NavigationScreen
             int headerUid = -1;
             int messageUid = WarningMessageTextUid[(int)resolvedReason];
 
-            List<PopupStandard.ButtonDesc> kButtonInfos = new List<PopupStandard.ButtonDesc>();
+            List<PopupStandard.ButtonDesc> buttonDescs = new List<PopupStandard.ButtonDesc>();
 
             PopupStandard.ButtonDesc buttonDesc = new PopupStandard.ButtonDesc();
 
@@ -1079,18 +1079,18 @@ public class PowerUpScreen : NavigationScreen
             }
 
             buttonDesc.ButtonLabelStringUid = 83;
-            kButtonInfos.Add(buttonDesc);
+            buttonDescs.Add(buttonDesc);
 
             PopupStandard.ButtonDesc Closebuttondesc = new PopupStandard.ButtonDesc();
             Closebuttondesc.Callback = null;
             Closebuttondesc.ButtonLabelStringUid = 84;
-            kButtonInfos.Add(Closebuttondesc);
+            buttonDescs.Add(Closebuttondesc);
 
             Dictionary<string, object> eventArgs = new Dictionary<string,object>();
             eventArgs.Add("ShowHeader", showHeader);
             eventArgs.Add("HeaderUid", headerUid);
             eventArgs.Add("TextUid", messageUid);
-            eventArgs.Add("Buttons", kButtonInfos);
+            eventArgs.Add("Buttons", buttonDescs);
             eventArgs.Add("ShowCloseButton", showClose);
             QueuedEventManager.QueueEvent(QueuedEventManager.QueuedEventType.ShowStandardPopup, eventArgs);
         }

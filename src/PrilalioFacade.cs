@@ -66,10 +66,10 @@ public class PrilalioFacade
 
 	public static async Task<PRILALIO.SDK.Account.Result.Create> CreateShadowAccount(string deviceID, string deviceType) {
 
-		Credential.Shadow _dummy = new Credential.Shadow(deviceID, deviceType);
-		PRILALIO.SDK.Account.Result.Create _result = await CreateShadowAccount(_dummy);
+		Credential.Shadow credential = new Credential.Shadow(deviceID, deviceType);
+		PRILALIO.SDK.Account.Result.Create result = await CreateShadowAccount(credential);
 
-		return _result;
+		return result;
 	}
 
 	public static async Task<PRILALIO.SDK.Account.Result.Create> CreateShadowAccount(PRILALIO.SDK.Credential.Shadow credential) {

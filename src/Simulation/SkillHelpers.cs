@@ -524,10 +524,10 @@ namespace Simulation
 							// NextInt is unsigned, so the remainder is non-negative and the index
 							// stays inside the list.
 							int index = (int)(state.Random.NextInt() % allOfTeam.Count);
-							EntityState target2 = allOfTeam[index];
-							if (target2 != null)
+							EntityState randomTarget = allOfTeam[index];
+							if (randomTarget != null)
 							{
-								targetEntities.Add(target2);
+								targetEntities.Add(randomTarget);
 							}
 						}
 					}
@@ -549,9 +549,9 @@ namespace Simulation
 				case SkillEffectTarget.All:
 					{
 						List<EntityState> allOfTeam = EntityHelpers.GetAllAliveEntitiesOfTeam(state, targetTeam);
-						foreach(EntityState target2 in allOfTeam)
+						foreach(EntityState teamMember in allOfTeam)
 						{
-							targetEntities.Add(target2);
+							targetEntities.Add(teamMember);
 						}
 					}
 					break;

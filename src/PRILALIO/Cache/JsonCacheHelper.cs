@@ -33,15 +33,15 @@ namespace Prilalio.Cache
 				Directory.CreateDirectory(path);
 			}
 			string cacheFilename = jsonDataHolder.GetCacheFilename();
-			string path2 = Path.Combine(path, cacheFilename);
-			if (File.Exists(path2))
+			string cacheFilePath = Path.Combine(path, cacheFilename);
+			if (File.Exists(cacheFilePath))
 			{
 				// The data is cleared only when a file exists. With no file, whatever the holder
 				// already has stays as it is.
 				jsonData.Clear();
 				try
 				{
-					string jsonString = File.ReadAllText(path2);
+					string jsonString = File.ReadAllText(cacheFilePath);
 					jsonData.JsonData = new JSONObject(jsonString);
 					// A cache without a "version" field keeps the Version left by Clear().
 					if (jsonData.JsonData.HasField("version"))
@@ -54,7 +54,7 @@ namespace Prilalio.Cache
 				}
 				catch (IOException)
 				{
-					UnityEngine.Debug.LogWarning(string.Format("JsonCacheHelper::LoadFromCache() - Failed to read cache file \"{0}\"", path2));
+					UnityEngine.Debug.LogWarning(string.Format("JsonCacheHelper::LoadFromCache() - Failed to read cache file \"{0}\"", cacheFilePath));
 				}
 			}
 		}

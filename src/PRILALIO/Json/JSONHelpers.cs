@@ -19,7 +19,7 @@ namespace Prilalio.Json
 		/// </summary>
 		public static string GetId(JSONObject jsonObject)
 		{
-			string revString = string.Empty;
+			string id = string.Empty;
 
 			if (jsonObject.HasField("_id"))
 			{
@@ -29,11 +29,11 @@ namespace Prilalio.Json
 					JSONObject jsonId = jsonIdObject.GetField("$oid");
 					if (jsonId.IsString)
 					{
-						revString = jsonIdObject.GetField("$oid").str;
+						id = jsonIdObject.GetField("$oid").str;
 					}
 				}
 			}
-			return revString;
+			return id;
 		}
 			 
 		public static JSONObject GetFirstObjectByName(JSONObject response, string name)
@@ -44,13 +44,13 @@ namespace Prilalio.Json
 
 		public static List<JSONObject> GetListByName(JSONObject response, string name)
 		{
-			var spins = response.GetField(name);
-			var revList = new List<JSONObject>();
-			for(int i = 0; i < spins.Count; ++i)
+			var field = response.GetField(name);
+			var list = new List<JSONObject>();
+			for(int i = 0; i < field.Count; ++i)
 			{
-				revList.Add(spins[i]);
+				list.Add(field[i]);
 			}
-			return revList;
+			return list;
 		}
 
 		/// <summary>
@@ -59,8 +59,8 @@ namespace Prilalio.Json
 		/// </summary>
 		public static bool GetObjectByNameAndIndex(JSONObject response, int index, string name)
 		{
-			var spins = response.GetField(name);
-			return (bool)spins[index];
+			var field = response.GetField(name);
+			return (bool)field[index];
 		}
 
 

@@ -33,9 +33,9 @@ namespace Prilalio.Networking
                 }
                 // Milliseconds since 1970 taken from local time; only the difference between two
                 // of these stamps matters.
-                DateTime timeStart = new DateTime(1970, 1, 1);
-                TimeSpan timePassedSinceRequestTimeout = DateTime.Now - timeStart;
-                state.RequestTimestamp = timePassedSinceRequestTimeout.TotalMilliseconds;
+                DateTime unixEpoch = new DateTime(1970, 1, 1);
+                TimeSpan timeSinceEpoch = DateTime.Now - unixEpoch;
+                state.RequestTimestamp = timeSinceEpoch.TotalMilliseconds;
             }
         }
         /// <summary>
@@ -47,9 +47,9 @@ namespace Prilalio.Networking
             Boolean success = true;
             string message = "ok";
             WebRequestState state = (WebRequestState)result.AsyncState;
-            DateTime timepoint = new DateTime(1970, 1, 1);
-            TimeSpan timePassedSinceRequestComplete = DateTime.Now - timepoint;
-            state.ResponseTimestamp = timePassedSinceRequestComplete.TotalMilliseconds;
+            DateTime unixEpoch = new DateTime(1970, 1, 1);
+            TimeSpan timeSinceEpoch = DateTime.Now - unixEpoch;
+            state.ResponseTimestamp = timeSinceEpoch.TotalMilliseconds;
             try
             {
                 using (WebResponse response = state.Request.EndGetResponse(result))

@@ -32,13 +32,13 @@ namespace Prilalio.Networking.Gamesparks.Events
             // to the server.
             for (int i = 0; i < deploymentList.Length; i++)
             {
-                var data2 = deploymentList[i];
+                var deploymentData = deploymentList[i];
 
                 JSONObject entityAssign = new JSONObject();
                 entityAssign.AddField("index", i);
-                entityAssign.AddField("id", data2._id);
-                entityAssign.AddField("x", data2._posX);
-                entityAssign.AddField("z", data2._posZ);
+                entityAssign.AddField("id", deploymentData._id);
+                entityAssign.AddField("x", deploymentData._posX);
+                entityAssign.AddField("z", deploymentData._posZ);
 
                 list.list.Add(entityAssign);
             }
