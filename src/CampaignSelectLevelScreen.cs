@@ -380,10 +380,8 @@ public class CampaignSelectLevelScreen : NavigationScreen
             {
                 chapterEntry.Select = true;
                 SetChapterSelectorTargetPosition();
+                _currentWorldIndex = chapterEntry.ChapterIndex;
             }
-
-            // If the new id has no entry, chapterEntry is null here after the failed lookup.
-            _currentWorldIndex = chapterEntry.ChapterIndex;
 
             // Opens on the last level started in this world; an empty id leaves no level selected.
             _currentLevelId = GameData.Player.GetLastStartedLevelInWorld(chapterId);

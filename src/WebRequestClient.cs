@@ -74,24 +74,24 @@ public class WebRequestClient : MonoBehaviour
                 webRequest.Method = "GET";
                 break;
         }
+        if (headers != null)
+        {
+            foreach (KeyValuePair<string, string> kvp in headers)
+            {
+                webRequest.Headers.Add(kvp.Key, kvp.Value);
+            }
+        }
         if (payload != null && verb == WebRequestVerbs.POST)
         {
             webRequest.ContentType = "application/json";
-            // Opening the request stream sends the body, so ContentType and Method must be set
-            // first; headers are added after this point.
+            // Opening the request stream sends the body, so ContentType, Method and headers must
+            // be set first.
             using (Stream stream = webRequest.GetRequestStream())
             {
                 using (StreamWriter writer = new StreamWriter(stream))
                 {
                     writer.Write(payload.ToString());
                 }
-            }
-        }
-        if (headers != null)
-        {
-            foreach (KeyValuePair<string, string> kvp in headers)
-            {
-                webRequest.Headers.Add(kvp.Key, kvp.Value);
             }
         }
         return webRequest;

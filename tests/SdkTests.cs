@@ -135,7 +135,10 @@ public class SdkTests : IDisposable
 		Assert.False(unknown.Success);
 		Assert.Equal(SDK.Error.BaseCategory.NotAuthorized, unknown.Error.Category);
 
-		Assert.True(Wait(PrilalioFacade.CreateShadowAccount(device, PrilalioFacade.DeviceIdtype)).Success);
+		Create created = Wait(PrilalioFacade.CreateShadowAccount(device, PrilalioFacade.DeviceIdtype));
+		Assert.True(created.Success);
+		// A successful call has no Error; comparing it with an error kind is simply false.
+		Assert.True(SDK.Error.NotFound.NoAccount != created.Error && created.Error != SDK.Error.BaseCategory.NotAuthorized);
 		Create again = Wait(PrilalioFacade.CreateShadowAccount(device, PrilalioFacade.DeviceIdtype));
 		Assert.False(again.Success);
 		Assert.Equal(SDK.Error.DuplicateEntry.AccountExists, again.Error.SubCategory);

@@ -115,6 +115,17 @@ namespace PRILALIO
 
 			private async Task<Result.Get> DownloadDocument(_documentFrontpage document, ISO.Language? lang = null)
 			{
+				// A document made from a title and type alone takes its URL from the listing.
+				if (document.URL == null)
+				{
+					var listing = await ListAll();
+					if (!listing.Success)
+					{
+						return CastResult<Result.Get>(listing);
+					}
+					document.URL = listing.Documents.Find(d => d.Title == document.Title && d.Type == document.Type)?.URL;
+				}
+
 				// Only the URL is used for the request; title and type are copied into the result
 				// unchanged.
 				var download = await new _RequestBuilder(InternalContext).Download(document.URL);

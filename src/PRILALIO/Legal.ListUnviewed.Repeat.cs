@@ -30,9 +30,9 @@ namespace PRILALIO
 
 				foreach(var document in allListing.Documents)
 				{
-					// A document counts as viewed when its UpdatedAt appears as a key in the
-					// viewed map, so a newer UpdatedAt shows it as unviewed again.
-					if (!viewed.viewedDates.ContainsKey(document.UpdatedAt))
+					// A document counts as viewed when its title, the one thing MarkAsViewed
+					// sends, appears as a key in the viewed map.
+					if (!viewed.viewedDates.ContainsKey(document.Title))
 					{
 						output.Add(new Result.Document
 						{

@@ -104,7 +104,7 @@ namespace PRILALIO
                 // The type check is required because members of different sub-category enums can
                 // share a name. InternalError.InternalError and BaseCategory.InternalError print
                 // the same text.
-                return b.SubCategory.GetType() == a.GetType() && b.SubCategory.ToString() == a.ToString();
+                return !object.ReferenceEquals(b, null) && b.SubCategory.GetType() == a.GetType() && b.SubCategory.ToString() == a.ToString();
             }
 
             public static bool operator != (System.Enum a, Error b) {

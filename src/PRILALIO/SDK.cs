@@ -769,16 +769,16 @@ namespace PRILALIO
             /// <summary>
             /// These compare only the top-level category, ignoring the subcategory.
             /// </summary>
-            public static bool operator ==(SDK.Error a, SDK.Error.BaseCategory b) => a.Category == b;
-            public static bool operator !=(SDK.Error a, SDK.Error.BaseCategory b) => a.Category != b;
-            public static bool operator ==(SDK.Error.BaseCategory a, SDK.Error b) => b.Category == a;
-            public static bool operator !=(SDK.Error.BaseCategory a, SDK.Error b) => b.Category != a;
+            public static bool operator ==(SDK.Error a, SDK.Error.BaseCategory b) => !ReferenceEquals(a, null) && a.Category == b;
+            public static bool operator !=(SDK.Error a, SDK.Error.BaseCategory b) => ReferenceEquals(a, null) || a.Category != b;
+            public static bool operator ==(SDK.Error.BaseCategory a, SDK.Error b) => !ReferenceEquals(b, null) && b.Category == a;
+            public static bool operator !=(SDK.Error.BaseCategory a, SDK.Error b) => ReferenceEquals(b, null) || b.Category != a;
             /// <summary>
             /// Matches when the subcategory has the same enum type and the same name, so values
             /// from two different categories never compare equal. With a null enum, this only
             /// checks whether the error itself is null.
             /// </summary>
-            public static bool operator ==(SDK.Error a, Enum b) => b == null ? ReferenceEquals(a, null) : a.SubCategory.GetType() == b.GetType() && a.SubCategory.ToString() == b.ToString();
+            public static bool operator ==(SDK.Error a, Enum b) => b == null ? ReferenceEquals(a, null) : !ReferenceEquals(a, null) && a.SubCategory.GetType() == b.GetType() && a.SubCategory.ToString() == b.ToString();
 
             internal Error(string raw)
             {
